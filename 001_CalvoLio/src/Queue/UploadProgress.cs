@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using CalvoLio.Library.Data;
+
+namespace CalvoLio.Queue
+{
+    /// <summary>
+    /// Upload counts and byte totals, which can be nested per album or per job. TrackedUploads is
+    /// keyed by upload ID.
+    /// </summary>
+    public class UploadProgress
+    {
+        public Dictionary<int,SmugUpload> TrackedUploads = new Dictionary<int, SmugUpload>();
+        public Dictionary<string, UploadProgress> AlbumProgress = new Dictionary<string, UploadProgress>();
+        public Dictionary<int, UploadProgress> JobProgress = new Dictionary<int, UploadProgress>();
+
+        public int TotalUploads { get; set; }
+        public int CompletedUploads { get; set; }
+        public int FailedUploads { get; set; }
+        public int DuplicateUploads { get; set; }
+
+        public long TotalBytes { get; set; }
+        public long CompletedBytes { get; set; }
+
+        public void Reset()
+        {
+            TotalUploads = 0;
+            CompletedUploads = 0;
+            FailedUploads = 0;
+            DuplicateUploads = 0;
+            TotalBytes = 0;
+            CompletedBytes = 0;
+            AlbumProgress.Clear();
+            JobProgress.Clear();
+            TrackedUploads.Clear();
+        }
+
+        public void ResetFailed()
+        {
+            // Matches are gathered first, because untracking removes them from the dictionary and
+            // the dictionary cannot change while it is being enumerated.
+            var items = new List<SmugUpload>();
+            foreach (var upload in TrackedUploads.Values)
+            {
+                if (upload.Status == SmugUpload.STATUS.FAILED)
+                {
+                    items.Add(upload);
+                }
+            }
+            foreach (var item in items)
+            {
+                UntrackUpload(item);
+            }
+        }
+
+        public void ResetDuplicates()
+        {
+            var items = new List<SmugUpload>();
+            foreach (var upload in TrackedUploads.Values)
+            {
+                if (upload.Status == SmugUpload.STATUS.DUPLICATE)
+                {
+                    items.Add(upload);
+                }
+            }
+            foreach (var item in items)
+            {
+                UntrackUpload(item);
+            }
+        }
+
+        public void ResetCompleted()
+        {
+            var items = new List<SmugUpload>();
+            foreach (var upload in TrackedUploads.Values)
+            {
+                if (upload.Status == SmugUpload.STATUS.DONE)
+                {
+                    items.Add(upload);
+                }
+            }
+            foreach (var item in items)
+            {
+                UntrackUpload(item);
+            }
+        }
+
+        public void TrackUpload(SmugUpload upload)
+        {
+            TotalUploads++;
+            TotalBytes += upload.Size;
+            // Dictionary.Add throws on a duplicate ID, so an upload cannot be tracked twice
+            // without first being untracked.
+            TrackedUploads.Add(upload.ID, upload);
+        }
+
+        public void UntrackUpload(SmugUpload upload)
+        {
+            // Only TotalUploads is decreased here. The other totals are subtracted only when a
+            // JobProgress entry exists for the ID, which is never removed here.
+            TotalUploads--;
+            UploadProgress jobProgress;
+            JobProgress.TryGetValue(upload.ID, out jobProgress);
+            if (jobProgress != null)
+            {
+                CompletedUploads -= jobProgress.CompletedUploads;
+                CompletedBytes -= jobProgress.CompletedBytes;
+                FailedUploads -= jobProgress.FailedUploads;
+                DuplicateUploads -= jobProgress.DuplicateUploads;
+                TotalBytes -= jobProgress.TotalBytes;
+            }
+            TrackedUploads.Remove(upload.ID);
+        }
+    }
+}
