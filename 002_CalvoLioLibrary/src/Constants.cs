@@ -35,6 +35,19 @@ namespace CalvoLio.Library
         public const long GB = 1073741824; //1024 * 1024 * 1024;
 
         /// <summary>
+        /// Sort method and direction given to a new folder.
+        /// </summary>
+        public static class FOLDER_SORT_METHOD
+        {
+            public const string Name = "Name";
+        }
+
+        public static class FOLDER_SORT_DIRECTION
+        {
+            public const string Ascending = "Ascending";
+        }
+
+        /// <summary>
         /// Falls back to the built-in photo list when limits are null or carry a null or "" type
         /// list, so callers always get a non-empty pattern.
         /// </summary>

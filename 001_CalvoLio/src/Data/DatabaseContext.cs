@@ -36,16 +36,16 @@ namespace CalvoLio.Data
             // Table names are taken from the DbSet property names, which assumes each table is
             // named after its property. Each DELETE runs as its own statement, not inside one
             // transaction.
-            Database.ExecuteSqlCommand("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugUser>>(() => Users));
-            Database.ExecuteSqlCommand("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugFolder>>(() => Folders));
-            Database.ExecuteSqlCommand("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugAlbum>>(() => Albums));
-            Database.ExecuteSqlCommand("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads));
-            Database.ExecuteSqlCommand("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugCompleted>>(() => Completed));
+            Database.ExecuteSqlRaw("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugUser>>(() => Users));
+            Database.ExecuteSqlRaw("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugFolder>>(() => Folders));
+            Database.ExecuteSqlRaw("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugAlbum>>(() => Albums));
+            Database.ExecuteSqlRaw("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads));
+            Database.ExecuteSqlRaw("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugCompleted>>(() => Completed));
         }
 
         public void ClearUploads()
         {
-            Database.ExecuteSqlCommand("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads));
+            Database.ExecuteSqlRaw("DELETE FROM " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads));
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace CalvoLio.Data
         {
             // Temporarily failed means FAILED and not PermFailed. These are the same rows that
             // RequeueTempFailedUploads resets.
-            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.UPLOAD_STATUS.FAILED && u.PermFailed == false)).ToList().OrderBy(item => item.DateQueued));
+            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.STATUS.FAILED && u.PermFailed == false)).ToList().OrderBy(item => item.DateQueued));
         }
 
         public void RequeueTempFailedUploads()
@@ -420,7 +420,7 @@ namespace CalvoLio.Data
             // keep their old Status and FailureMessage until they are reloaded. The literals 0 and
             // 1 are taken to be the stored values of UPLOAD_STATUS.NONE and FAILED; if the enum is
             // renumbered, this statement has to change with it.
-            Database.ExecuteSqlCommand("UPDATE " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads) + " SET Status = 0, FailureMessage = NULL WHERE Status = 1 AND PermFailed = 0");
+            Database.ExecuteSqlRaw("UPDATE " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads) + " SET Status = 0, FailureMessage = NULL WHERE Status = 1 AND PermFailed = 0");
         }
 
         public void TempFailAutoUploads(string message)
@@ -429,7 +429,7 @@ namespace CalvoLio.Data
             // uploads and those in other states alone. The message goes in as parameter {0}, so it
             // is not spliced into the SQL text, and null is turned into an empty string, so
             // FailureMessage is never NULL after this call.
-            Database.ExecuteSqlCommand("UPDATE " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads) + " SET Status = 1, FailureMessage = {0} WHERE AutoUpload = 1 AND Status = 0", message ?? string.Empty);
+            Database.ExecuteSqlRaw("UPDATE " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads) + " SET Status = 1, FailureMessage = {0} WHERE AutoUpload = 1 AND Status = 0", message ?? string.Empty);
         }
 
         public List<SmugUpload> GetUploadsInDirectory(string path)
@@ -446,37 +446,37 @@ namespace CalvoLio.Data
 
         public List<SmugUpload> GetPendingUploads(SmugAlbum album)
         {
-            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.UPLOAD_STATUS.NONE && u.AlbumUri == album.Uri)).OrderBy(item => item.DateQueued));
+            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.STATUS.QUEUED && u.AlbumUri == album.Uri)).OrderBy(item => item.DateQueued));
         }
 
         public List<SmugUpload> GetDuplicateUploads(SmugAlbum album)
         {
-            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.UPLOAD_STATUS.DUPLICATE && u.AlbumUri == album.Uri)).OrderBy(item => item.DateQueued));
+            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.STATUS.DUPLICATE && u.AlbumUri == album.Uri)).OrderBy(item => item.DateQueued));
         }
 
         public List<SmugUpload> GetDuplicateUploads()
         {
-            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.UPLOAD_STATUS.DUPLICATE)).OrderBy(item => item.DateQueued));
+            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.STATUS.DUPLICATE)).OrderBy(item => item.DateQueued));
         }
 
         public List<SmugUpload> GetFailedUploads(SmugAlbum album)
         {
-            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.UPLOAD_STATUS.FAILED && u.AlbumUri == album.Uri)).OrderBy(item => item.DateQueued));
+            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.STATUS.FAILED && u.AlbumUri == album.Uri)).OrderBy(item => item.DateQueued));
         }
 
         public List<SmugUpload> GetFailedUploads()
         {
-            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.UPLOAD_STATUS.FAILED)).OrderBy(item => item.DateQueued));
+            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.STATUS.FAILED)).OrderBy(item => item.DateQueued));
         }
 
         public List<SmugUpload> GetSuccessfulUploads(SmugAlbum album)
         {
-            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.UPLOAD_STATUS.SUCCESS && u.AlbumUri == album.Uri)).OrderBy(item => item.DateQueued));
+            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.STATUS.SUCCESSFUL && u.AlbumUri == album.Uri)).OrderBy(item => item.DateQueued));
        }
 
         public List<SmugUpload> GetSuccessfulUploads()
         {
-            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.UPLOAD_STATUS.SUCCESS)).OrderBy(item => item.DateQueued));
+            return new List<SmugUpload>(Uploads.Where(u => (u.Status == SmugUpload.STATUS.SUCCESSFUL)).OrderBy(item => item.DateQueued));
         }
 
         public List<SmugUpload> GetInQueueAutoUpload(string path)

@@ -13,6 +13,7 @@ using System.Threading;
 
 namespace CalvoLio.Queue
 {
+    using Snowplow = CalvoLio.Utils.Snowplow;
     public sealed class UploadController : IUploadProgressChanged
     {
         /// <summary>
@@ -146,7 +147,7 @@ namespace CalvoLio.Queue
                 Add(upload);
 
                 // reset status
-                upload.Status = SmugUpload.STATUS.PENDING;
+                upload.Status = SmugUpload.STATUS.QUEUED;
 
                 using (DatabaseContext db = new DatabaseContext())
                 {
@@ -179,7 +180,7 @@ namespace CalvoLio.Queue
                         // set as pending in memory
                         foreach (SmugUpload upload in uploads)
                         {
-                            upload.Status = SmugUpload.STATUS.PENDING;
+                            upload.Status = SmugUpload.STATUS.QUEUED;
                             upload.FailureMessage = null;
                         }
                     }
@@ -710,7 +711,7 @@ namespace CalvoLio.Queue
         /// </summary>
         public void OnJobCancelled(SmugUpload upload)
         {
-            if (upload.Status != SmugUpload.STATUS.COMPLETED)
+            if (upload.Status != SmugUpload.STATUS.SUCCESSFUL)
             {
                 lock (this)
                 {

@@ -161,7 +161,7 @@ namespace CalvoLio.Queue
 
                     // The status and the cleared failure are saved before any network work, and
                     // the zero-byte progress call registers the job with the controller.
-                    Upload.Status = SmugUpload.STATUS.REPORTING;
+                    Upload.Status = SmugUpload.STATUS.QUEUED;
                     Upload.FailureMessage = null;
                     using (var db = new DatabaseContext())
                     {
@@ -259,7 +259,7 @@ namespace CalvoLio.Queue
                             Thread.Sleep(COMPLETE_AFTER_PROGRESS_DELAY);
                         }
 
-                        Upload.Status = SmugUpload.STATUS.DONE;
+                        Upload.Status = SmugUpload.STATUS.SUCCESSFUL;
                         Upload.DateCompleted = AppUtils.GetTimeInSeconds();
                         Upload.ImageUri = imageUri2;
                         using (var db = new DatabaseContext())

@@ -73,7 +73,7 @@ namespace CalvoLio.Queue
             var items = new List<SmugUpload>();
             foreach (var upload in TrackedUploads.Values)
             {
-                if (upload.Status == SmugUpload.STATUS.DONE)
+                if (upload.Status == SmugUpload.STATUS.SUCCESSFUL)
                 {
                     items.Add(upload);
                 }

@@ -15,6 +15,7 @@ using CalvoLio.Windows;
 
 namespace CalvoLio.UserControls
 {
+    using Snowplow = CalvoLio.Utils.Snowplow;
     public partial class NewFolder : UserControl, INotifyPropertyChanged
     {
         private SmugNode _parentNode;
@@ -88,11 +89,11 @@ namespace CalvoLio.UserControls
                             {
                                 if (!NetworkUtils.HasInternetConnection())
                                 {
-                                    message = Resources.error_nonetwork;
+                                    message = Properties.Resources.error_nonetwork;
                                 }
                                 else
                                 {
-                                    message = Resources.error_api;
+                                    message = Properties.Resources.error_api;
                                 }
 
                                 Snowplow.NewFolderError(message);
@@ -116,7 +117,7 @@ namespace CalvoLio.UserControls
                             Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
                             {
                                 cursor.Dispose();
-                                CenteredMessageBox.Show(Picker, string.Format(Resources.error_grant_invites, e.Message), Resources.app_name, MessageBoxButton.OK);
+                                CenteredMessageBox.Show(Picker, string.Format(Properties.Resources.error_grant_invites, e.Message), Properties.Resources.app_name, MessageBoxButton.OK);
                             }));
                         }
 
@@ -125,7 +126,7 @@ namespace CalvoLio.UserControls
                             cursor.Dispose();
                             if (folder == null)
                             {
-                                CenteredMessageBox.Show(Picker, message, Resources.app_name, MessageBoxButton.OK);
+                                CenteredMessageBox.Show(Picker, message, Properties.Resources.app_name, MessageBoxButton.OK);
                             }
                             else
                             {

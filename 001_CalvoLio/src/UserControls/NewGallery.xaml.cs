@@ -15,6 +15,7 @@ using CalvoLio.Windows;
 
 namespace CalvoLio.UserControls
 {
+    using Snowplow = CalvoLio.Utils.Snowplow;
     /// <summary>
     ///     Interaction logic for NewGallery.xaml
     /// </summary>
@@ -106,7 +107,7 @@ namespace CalvoLio.UserControls
                                 cursor.Dispose();
 
                                 Snowplow.NewGalleryError(e.Message, album);
-                                CenteredMessageBox.Show(Picker, string.Format(Resources.error_grant_invites, e.Message), Resources.app_name, MessageBoxButton.OK);
+                                CenteredMessageBox.Show(Picker, string.Format(Properties.Resources.error_grant_invites, e.Message), Properties.Resources.app_name, MessageBoxButton.OK);
                             }));
                         }
 
@@ -115,11 +116,11 @@ namespace CalvoLio.UserControls
                         {
                             if (!NetworkUtils.HasInternetConnection())
                             {
-                                message = Resources.error_nonetwork;
+                                message = Properties.Resources.error_nonetwork;
                             }
                             else
                             {
-                                message = Resources.error_api;
+                                message = Properties.Resources.error_api;
                             }
 
                             Snowplow.NewGalleryError(message);
@@ -140,7 +141,7 @@ namespace CalvoLio.UserControls
                             cursor.Dispose();
                             if (album == null)
                             {
-                                CenteredMessageBox.Show(Picker, message, Resources.app_name, MessageBoxButton.OK);
+                                CenteredMessageBox.Show(Picker, message, Properties.Resources.app_name, MessageBoxButton.OK);
                             }
                             else
                             {

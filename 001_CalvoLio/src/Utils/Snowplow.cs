@@ -804,7 +804,7 @@ namespace CalvoLio.Utils
             GetInstance().TrackStructEvent(data);
         }
 
-        public static void NewGalleryError(string error, SmugNode node)
+        public static void NewGalleryError(string error, SmugNode node = null)
         {
             EventData data = new EventData()
             {
@@ -858,7 +858,7 @@ namespace CalvoLio.Utils
             GetInstance().TrackStructEvent(data);
         }
 
-        public static void NewFolderError(string error, SmugNode node)
+        public static void NewFolderError(string error, SmugNode node = null)
         {
             EventData data = new EventData()
             {

@@ -8,6 +8,7 @@ using CalvoLio.Utils;
 
 namespace CalvoLio.Windows
 {
+	using Snowplow = CalvoLio.Utils.Snowplow;
 	public partial class AboutBox : Window
 	{
 		public string CurrentVersion

@@ -16,6 +16,7 @@ using System.Windows.Threading;
 
 namespace CalvoLio.Windows
 {
+    using Snowplow = CalvoLio.Utils.Snowplow;
 
     /// <summary>
     /// Interaction logic for AutoUploadSettingsDialog.xaml
@@ -47,7 +48,7 @@ namespace CalvoLio.Windows
                 ShellUtils.HideMinimizeButton(this);
             };
             ShowInTaskbar = false;
-            Snowplow.AutoUploadSettings();
+            Snowplow.Settings();
         }
 
         public System.Windows.Input.ICommand AddFolderCommand =>

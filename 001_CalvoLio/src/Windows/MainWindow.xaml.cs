@@ -14,7 +14,6 @@ using CalvoLio.Properties;
 using CalvoLio.Queue;
 using CalvoLio.UserControls;
 using CalvoLio.Utils;
-using CalvoLio.Windows.Settings;
 using Application = System.Windows.Application;
 using ContextMenuStrip = System.Windows.Forms.ContextMenuStrip;
 using Icon = System.Drawing.Icon;
@@ -57,7 +56,7 @@ namespace CalvoLio.Windows
             _notifyIcon.ContextMenuStrip.Items[0].Font = new System.Drawing.Font(_notifyIcon.ContextMenuStrip.Items[0].Font, System.Drawing.FontStyle.Bold);
             _notifyIcon.Visible = true;
 
-            UploadController.GetInstance().OnProgressChanged += OnProgressChanged;
+            ((IUploadProgressChanged)UploadController.GetInstance()).OnProgressChanged += OnProgressChanged;
             
             SystemEvents.TimeChanged += time_Changed;
             // UpdateCallback shows message boxes and raises binding changes, so the window's
@@ -302,7 +301,7 @@ namespace CalvoLio.Windows
                     {
                         var progress = UploadController.GetInstance().Progress;
                             
-                        if(progressArgs.Type == ProgressEventType.File)
+                        if(progressArgs.Type == ProgressEventArgs.TYPE.PROGRESS)
                         {
                             // Example: 25 MB completed out of 100 MB gives 0.25.
                             var newValue = (double)progress.CompletedBytes / (double)progress.TotalBytes;

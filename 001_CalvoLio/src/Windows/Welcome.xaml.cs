@@ -4,6 +4,8 @@ using System.Windows.Input; // used
 
 namespace CalvoLio.Windows
 {
+  using Snowplow = CalvoLio.Utils.Snowplow;
+
   /// <summary>
   /// Interaction logic for Welcome.xaml
   /// </summary>

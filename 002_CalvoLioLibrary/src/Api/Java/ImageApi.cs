@@ -3,8 +3,6 @@ using org.json;
 using IO = java.io;
 using CalvoLio.Library.Api.Java;
 using CalvoLio.Library.Data;
-using CalvoLio.Library.Mime;
-using CalvoLio.Library.Exceptions;
 using com.calvolio.api;
 using com.calvolio.api.exceptions;
 using com.calvolio.api.resource;

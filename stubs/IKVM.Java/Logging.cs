@@ -1,0 +1,28 @@
+// Stand-in for IKVM's java.util.logging: Handler, LogRecord, Level.
+namespace java.util.logging
+{
+	public abstract class Handler
+	{
+		public abstract void close();
+		public abstract void flush();
+		public abstract void publish(LogRecord record);
+	}
+
+	public class LogRecord
+	{
+		private readonly Level level;
+		private readonly string message;
+		public LogRecord(Level level, string message) { this.level = level; this.message = message; }
+		public Level getLevel() => level;
+		public string getMessage() => message;
+	}
+
+	/// <summary>Levels are single instances, so they compare with ==.</summary>
+	public class Level
+	{
+		public static readonly Level SEVERE = new Level("SEVERE");
+		private readonly string name;
+		protected Level(string name) { this.name = name; }
+		public override string ToString() => name;
+	}
+}
