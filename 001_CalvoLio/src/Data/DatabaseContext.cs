@@ -418,7 +418,7 @@ namespace CalvoLio.Data
         {
             // Raw SQL runs outside the change tracker, so entities already loaded in this context
             // keep their old Status and FailureMessage until they are reloaded. The literals 0 and
-            // 1 are taken to be the stored values of UPLOAD_STATUS.NONE and FAILED; if the enum is
+            // 1 are taken to be the stored values of STATUS.QUEUED and FAILED; if the enum is
             // renumbered, this statement has to change with it.
             Database.ExecuteSqlRaw("UPDATE " + AppUtils.GetPropertyName<DbSet<SmugUpload>>(() => Uploads) + " SET Status = 0, FailureMessage = NULL WHERE Status = 1 AND PermFailed = 0");
         }

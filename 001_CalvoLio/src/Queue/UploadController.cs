@@ -160,7 +160,7 @@ namespace CalvoLio.Queue
 
         /// <summary>
         /// Loads temporary failures from the database, marks them requeued there, then queues them
-        /// in memory. Their status becomes PENDING before Add, so RequeueOnProgress undoes a
+        /// in memory. Their status becomes QUEUED before Add, so RequeueOnProgress undoes a
         /// failure count rather than a duplicate.
         /// </summary>
         public void ResetTempFailed()

@@ -446,48 +446,46 @@ namespace CalvoLio.UserControls
 
         private void RetryFailed_Click(object sender, RoutedEventArgs e)
         {
-            List<SmugUpload> failed;
-            using (DatabaseContext db = new DatabaseContext())
-            {
-                failed = db.GetFailedUploads();
-            }
-            foreach (SmugUpload upload in failed)
-            {
-                UploadController.GetInstance().ForceUpload(upload);
-            }
+            ForceUploads(db => db.GetFailedUploads());
         }
 
         private void DismissFailed_Click(object sender, RoutedEventArgs e)
         {
             // ResetFailed only drops them from the progress; the stored rows go as well.
             UploadController.GetInstance().ResetFailed();
-            using (DatabaseContext db = new DatabaseContext())
-            {
-                db.RemoveUploads(db.GetFailedUploads());
-            }
-            OnProgressChanged(this, EventArgs.Empty);
+            RemoveUploads(db => db.GetFailedUploads());
         }
 
         private void UploadDuplicates_Click(object sender, RoutedEventArgs e)
         {
-            List<SmugUpload> duplicates;
-            using (DatabaseContext db = new DatabaseContext())
-            {
-                duplicates = db.GetDuplicateUploads();
-            }
-            foreach (SmugUpload upload in duplicates)
-            {
-                UploadController.GetInstance().ForceUpload(upload);
-            }
-            Snowplow.UploadAllDuplicates(duplicates.Count);
+            Snowplow.UploadAllDuplicates(ForceUploads(db => db.GetDuplicateUploads()));
         }
 
         private void DismissDuplicates_Click(object sender, RoutedEventArgs e)
         {
             UploadController.GetInstance().ResetDuplicates();
+            RemoveUploads(db => db.GetDuplicateUploads());
+        }
+
+        private static int ForceUploads(Func<DatabaseContext, List<SmugUpload>> select)
+        {
+            List<SmugUpload> uploads;
             using (DatabaseContext db = new DatabaseContext())
             {
-                db.RemoveUploads(db.GetDuplicateUploads());
+                uploads = select(db);
+            }
+            foreach (SmugUpload upload in uploads)
+            {
+                UploadController.GetInstance().ForceUpload(upload);
+            }
+            return uploads.Count;
+        }
+
+        private void RemoveUploads(Func<DatabaseContext, List<SmugUpload>> select)
+        {
+            using (DatabaseContext db = new DatabaseContext())
+            {
+                db.RemoveUploads(select(db));
             }
             OnProgressChanged(this, EventArgs.Empty);
         }
@@ -539,6 +537,8 @@ namespace CalvoLio.UserControls
             {
                 return;
             }
+            // Sent while the user is still signed in, so the event carries the user's context.
+            Snowplow.Logout();
             UploadUtils.StopAutoUploadMonitoring();
             UploadController.GetInstance().CancelAll();
             using (DatabaseContext db = new DatabaseContext())
@@ -547,7 +547,6 @@ namespace CalvoLio.UserControls
             }
             Authorization.Clear();
             _albums.Clear();
-            Snowplow.Logout();
             OnLogout?.Invoke(this, EventArgs.Empty);
         }
 

@@ -552,14 +552,14 @@ namespace CalvoLio.Utils
         {
             UploadController.GetInstance().CheckAutoUploadSchedule();
 
+            // Clears a cancel left by an earlier Stop so the coming scan, or a folder added by
+            // hand, is not aborted at once.
+            sCancelProcessing = false;
             List<string> autoUploadLocations = AppSettings.GetInstance().AutoUploadLocations;
             if (autoUploadLocations != null && autoUploadLocations.Count > 0)
             {
                 lock (_fileSystemWatcherLock)
                 {
-                    // Clears a cancel left by an earlier Stop so the coming scan is not aborted at
-                    // once.
-                    sCancelProcessing = false;
                     foreach (string directory in autoUploadLocations)
                     {
                         FileSystemWatcher fileSystemWatcher = new FileSystemWatcher();
