@@ -82,13 +82,13 @@ namespace CalvoLio
 
             _window = new MainWindow();
             MainWindow = _window;
+            // Listening starts before the picker for this start's own files can hold the UI.
+            new Thread(ListenForOtherInstances) { IsBackground = true }.Start();
             _window.Show();
             if (e.Args.Length > 0)
             {
                 _window.UploadFiles(e.Args);
             }
-
-            new Thread(ListenForOtherInstances) { IsBackground = true }.Start();
         }
 
         protected override void OnExit(ExitEventArgs e)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows;
-using System.Windows.Controls;
 using CalvoLio.Library.Data;
 using CalvoLio.Library.Utils;
 using CalvoLio.Windows;
@@ -90,37 +89,22 @@ namespace CalvoLio.Data
         }
 
         /// <summary>
-        /// Hands the refreshed node to every GalleryPickerViewModel shown in an open window.
+        /// Hands the refreshed node to the view models of every open picker: the tree's, and the
+        /// listed children of the folder selected in it.
         /// </summary>
         private static void NotifyPickers(string uri)
         {
             Application app = Application.Current;
             app?.Dispatcher.BeginInvoke(new Action(() =>
             {
-                foreach (Window window in app.Windows)
+                foreach (GalleryPicker picker in app.Windows.OfType<GalleryPicker>())
                 {
-                    NotifyPickers(window, uri);
+                    foreach (GalleryPickerViewModel model in picker.FolderTree.Items.OfType<GalleryPickerViewModel>().Concat(picker.GalleryList.Items.OfType<GalleryPickerViewModel>()))
+                    {
+                        model.HandleRefresh(uri);
+                    }
                 }
             }));
-        }
-
-        private static void NotifyPickers(object element, string uri)
-        {
-            if (element is ItemsControl items)
-            {
-                foreach (GalleryPickerViewModel model in items.Items.OfType<GalleryPickerViewModel>())
-                {
-                    model.HandleRefresh(uri);
-                }
-                return;
-            }
-            if (element is DependencyObject parent)
-            {
-                foreach (object child in LogicalTreeHelper.GetChildren(parent))
-                {
-                    NotifyPickers(child, uri);
-                }
-            }
         }
     }
 }

@@ -167,6 +167,8 @@ namespace CalvoLio.UserControls
                             db.AddUploads(uploads);
                         }
                         UploadController.GetInstance().Add(uploads);
+                        // Add raises no event, and a paused queue starts no job that would.
+                        OnProgressChanged(this, EventArgs.Empty);
 
                         string videos = Constants.GetSupportedVideos(AppSettings.GetInstance().UploadLimits);
                         int videoCount = uploads.Count(u => videos.Contains(Path.GetExtension(u.Path).ToLowerInvariant()));

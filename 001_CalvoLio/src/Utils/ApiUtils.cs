@@ -55,7 +55,7 @@ namespace CalvoLio.Utils
                                 if (auth != null)
                                 {
                                     strURL = "https://secure.calvolio.com/settings/?nick=" + auth.Nickname + "#section=subscription";
-                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strURL));
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strURL) { UseShellExecute = true });
                                 }
                             }
                             catch (System.Exception ex)

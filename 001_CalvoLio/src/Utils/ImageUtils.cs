@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows;
@@ -13,8 +12,6 @@ namespace CalvoLio.Utils
 {
     public static class ImageUtils
     {
-        private static readonly HashSet<string> _downloading = new HashSet<string>();
-
         /// <summary>
         /// The centred square of the bitmap, as wide as its shorter side.
         /// </summary>
@@ -26,17 +23,10 @@ namespace CalvoLio.Utils
 
         /// <summary>
         /// Downloads the image into the image cache on a worker thread, then hands it to the callback
-        /// on the dispatcher. A URL already being fetched is not fetched twice.
+        /// on the dispatcher.
         /// </summary>
         public static void LoadImageUrlOnThread(string url, Dispatcher dispatcher, Action<BitmapImage> callback)
         {
-            lock (_downloading)
-            {
-                if (!_downloading.Add(url))
-                {
-                    return;
-                }
-            }
             ThreadPool.QueueUserWorkItem(state =>
             {
                 try
@@ -50,9 +40,11 @@ namespace CalvoLio.Utils
                             {
                                 return;
                             }
-                            // Written aside first, so a reader never sees half a file.
-                            File.WriteAllBytes(path + ".part", stream.ToArray());
-                            File.Move(path + ".part", path, true);
+                            // Written aside first, so a reader never sees half a file; the name is
+                            // unique, as two rows may fetch the same URL at once.
+                            string part = path + "." + Guid.NewGuid().ToString("N");
+                            File.WriteAllBytes(part, stream.ToArray());
+                            File.Move(part, path, true);
                         }
                     }
                     dispatcher.BeginInvoke(new Action(() =>
@@ -75,13 +67,6 @@ namespace CalvoLio.Utils
                 catch (Exception e)
                 {
                     SmugLog.GetLogger().LogError("Unable to load image " + url, e);
-                }
-                finally
-                {
-                    lock (_downloading)
-                    {
-                        _downloading.Remove(url);
-                    }
                 }
             });
         }

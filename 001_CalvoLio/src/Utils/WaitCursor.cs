@@ -5,29 +5,23 @@ using System.Windows.Input;
 namespace CalvoLio.Utils
 {
     /// <summary>
-    /// Shows the wait cursor on an element until disposed; disposing twice is harmless.
+    /// Shows the wait cursor on an element until disposed (on the element's thread). Dispose
+    /// clears the cursor rather than restoring the one it replaced, so overlapping waits on one
+    /// element (loads of several picker nodes) never leave the wait cursor behind.
     /// </summary>
     public class WaitCursor : IDisposable
     {
         private readonly FrameworkElement _element;
-        private readonly Cursor _previous;
-        private bool _disposed;
 
         public WaitCursor(FrameworkElement element)
         {
             _element = element;
-            _previous = element.Cursor;
             element.Cursor = Cursors.Wait;
         }
 
         public void Dispose()
         {
-            if (_disposed)
-            {
-                return;
-            }
-            _disposed = true;
-            _element.Dispatcher.Invoke(() => _element.Cursor = _previous);
+            _element.ClearValue(FrameworkElement.CursorProperty);
         }
     }
 }

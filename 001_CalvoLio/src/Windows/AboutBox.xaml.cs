@@ -51,7 +51,7 @@ namespace CalvoLio.Windows
 						{
 							// Throws when no mail handler is registered; the catch below then
 							// reports that no email client exists.
-							Process.Start("mailto:help@photoapp.example");
+							Process.Start(new ProcessStartInfo("mailto:help@photoapp.example") { UseShellExecute = true });
 							// Only reached when the mail client launched, so a failed launch is
 							// not tracked.
 							Snowplow.EmailUs();

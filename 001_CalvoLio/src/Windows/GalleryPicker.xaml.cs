@@ -54,7 +54,9 @@ namespace CalvoLio.Windows
 
         /// <summary>
         /// The folder was made under the folder selected in the tree; that folder's children are
-        /// loaded again and the new one is selected once it is there.
+        /// loaded again and the new one is selected once it is there. A node that is expanded and
+        /// selected loads twice, and each load selects the node again, so the wait lasts until
+        /// the user chooses another node.
         /// </summary>
         public void RefreshAndSelectNewFolder(SmugFolder folder)
         {
@@ -116,13 +118,16 @@ namespace CalvoLio.Windows
             {
                 return;
             }
+            if (_selectFolderAfterLoad != null && model.Node.Uri != _selectFolderAfterLoad.Uri && model.Node.Uri != _selectFolderAfterLoad.ParentUri)
+            {
+                _selectFolderAfterLoad = null;
+            }
             if (_selected != null)
             {
                 _selected.PropertyChanged -= Selected_PropertyChanged;
             }
             _selected = model;
             _selected.PropertyChanged += Selected_PropertyChanged;
-            AppSettings.GetInstance().PickerSelection = GetPath(model);
             LoadList(model.Node);
             UpdateUploadButton();
         }
@@ -135,13 +140,13 @@ namespace CalvoLio.Windows
         private void Selected_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             GalleryPickerViewModel model = (GalleryPickerViewModel)sender;
-            if (e.PropertyName == AppUtils.GetPropertyName(() => model.Bitmap))
+            if (e.PropertyName == nameof(GalleryPickerViewModel.Bitmap))
             {
                 LoadList(model.Node);
             }
-            else if (e.PropertyName == AppUtils.GetPropertyName(() => model.Icon) && _selectFolderAfterLoad != null && model.Select(_selectFolderAfterLoad))
+            else if (e.PropertyName == nameof(GalleryPickerViewModel.Icon) && _selectFolderAfterLoad != null)
             {
-                _selectFolderAfterLoad = null;
+                model.Select(_selectFolderAfterLoad);
             }
         }
 
@@ -177,6 +182,8 @@ namespace CalvoLio.Windows
             }
             SelectedNode = TreeNode;
             SelectedAlbum = (GalleryList.SelectedItem as GalleryPickerViewModel)?.Node as SmugAlbum;
+            // Kept only for the choice: the view models read it while they load the tree.
+            AppSettings.GetInstance().PickerSelection = GetPath(_selected);
             AppSettings.GetInstance().Save();
             DialogResult = true;
         }

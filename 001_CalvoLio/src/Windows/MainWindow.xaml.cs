@@ -436,7 +436,7 @@ namespace CalvoLio.Windows
 
                     try
                     {
-                        Process.Start(new ProcessStartInfo(settings.PendingUpdatePath));
+                        Process.Start(new ProcessStartInfo(settings.PendingUpdatePath) { UseShellExecute = true });
                     }
                     catch (Exception e)
                     {
@@ -517,7 +517,7 @@ namespace CalvoLio.Windows
                 OnPropertyChanged(AppUtils.GetPropertyName(() => UpsellRawVisibility));
                 try
                 {
-                    Process.Start(new ProcessStartInfo("http://photos.example/app/source"));
+                    Process.Start(new ProcessStartInfo("http://photos.example/app/source") { UseShellExecute = true });
                     Snowplow.ViewHomepage();
                 }
                 catch (Exception e)

@@ -214,7 +214,7 @@ namespace CalvoLio.Windows
 								{
 									List<SmugUser> users = context.GetUsers();
 									autoFolder = context.GetFolder(users[0].Uri, 
-										                       (string)Application.Current.Resources.FindName("autoupload_folder"));
+										                       Properties.Resources.autoupload_folder);
 								}
 							}
 
