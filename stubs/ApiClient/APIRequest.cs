@@ -126,13 +126,13 @@ namespace com.calvolio.api
 	}
 
 	/// <summary>
-	/// One request to the web API. Parameters go on the query string, except for a POST/PATCH
-	/// without a JSON payload, where they are the form body. Signed unless the config is unsigned
+	/// One request to the web API. Parameters go on the query string, except for a POST without
+	/// a JSON payload, where they are the form body. Signed unless the config is unsigned
 	/// or apiKeyAsHeader was asked for (then only X-Smug-APIKey is sent).
 	/// </summary>
 	public class APIRequest
 	{
-		public enum APIRequestMethod { GET, POST, PATCH, DELETE }
+		public enum APIRequestMethod { GET, POST }
 
 		/// <summary>Takes effect only before the first request.</summary>
 		public static void setMaxHttpConnections(int max) { if (!Wire.Started) Wire.MaxConnections = max; }
@@ -155,7 +155,7 @@ namespace com.calvolio.api
 			headers = new List<KeyValuePair<string, string>>(b.headers);
 		}
 
-		private bool FormBody => payload == null && (method == APIRequestMethod.POST || method == APIRequestMethod.PATCH);
+		private bool FormBody => payload == null && method == APIRequestMethod.POST;
 
 		private static string Encoded(IEnumerable<APIRequestParam> ps) =>
 			string.Join("&", ps.Select(p => HMACSha1Signer.Encode(p.getName()) + "=" + HMACSha1Signer.Encode(p.Value)));

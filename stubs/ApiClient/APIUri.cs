@@ -12,7 +12,6 @@ namespace com.calvolio.api
 
 		public string uriString() => uri;
 		public string toString() => uri;
-		public override string ToString() => uri;
 
 		public class Builder
 		{

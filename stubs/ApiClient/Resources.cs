@@ -317,7 +317,6 @@ namespace com.calvolio.api.endpoints
 		private readonly string endpointName;
 		private EndpointNames(string name) { endpointName = name; }
 		public string name() => endpointName;
-		public override string ToString() => endpointName;
 	}
 }
 

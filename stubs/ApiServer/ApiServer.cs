@@ -18,18 +18,18 @@ namespace CalvoLio.ApiServer
 	public class ServerOptions
 	{
 		public int Port = 8080;
-		public string Nickname = "jdoe", Email = "jdoe@example.com", Password = "secret", Otp, Name = "John Doe", Plan = "Pro", RefTag = "ref-jdoe";
-		public string ApiKey = "YOUR_API_KEY", ApiSecret = "YOUR_API_SECRET", IdentityId, TemplatePrivacy = "Unlisted";
+		public string Nickname = "jdoe", Email = "jdoe@example.com", Password = "secret", Otp, TemplatePrivacy = "Unlisted";
 		public long ImageMaxBytes = 50L << 20, RawMaxBytes = 100L << 20, VideoMaxBytes = 2L << 30, VideoMaxSeconds = 1200;
 
-		/// <summary>--port N --nickname X --email X --password X --otp X --name X --plan X --reftag X --api-key X --api-secret X
-		/// --identity-id X --template-privacy X --image-max-bytes N --raw-max-bytes N --video-max-bytes N --video-max-seconds N</summary>
+		private const string Usage = "options: --port N --nickname X --email X --password X --otp X --template-privacy X"
+			+ " --image-max-bytes N --raw-max-bytes N --video-max-bytes N --video-max-seconds N";
+
 		public static ServerOptions Parse(string[] args)
 		{
 			var o = new ServerOptions();
-			for (int i = 0; i + 1 < args.Length; i += 2)
+			for (int i = 0; i < args.Length; i += 2)
 			{
-				string v = args[i + 1];
+				string v = i + 1 < args.Length ? args[i + 1] : throw new ArgumentException("No value for " + args[i] + "; " + Usage);
 				switch (args[i])
 				{
 					case "--port": o.Port = int.Parse(v); break;
@@ -37,18 +37,12 @@ namespace CalvoLio.ApiServer
 					case "--email": o.Email = v; break;
 					case "--password": o.Password = v; break;
 					case "--otp": o.Otp = v; break;
-					case "--name": o.Name = v; break;
-					case "--plan": o.Plan = v; break;
-					case "--reftag": o.RefTag = v; break;
-					case "--api-key": o.ApiKey = v; break;
-					case "--api-secret": o.ApiSecret = v; break;
-					case "--identity-id": o.IdentityId = v; break;
 					case "--template-privacy": o.TemplatePrivacy = v; break;
 					case "--image-max-bytes": o.ImageMaxBytes = long.Parse(v); break;
 					case "--raw-max-bytes": o.RawMaxBytes = long.Parse(v); break;
 					case "--video-max-bytes": o.VideoMaxBytes = long.Parse(v); break;
 					case "--video-max-seconds": o.VideoMaxSeconds = long.Parse(v); break;
-					default: throw new ArgumentException("Unknown option " + args[i]);
+					default: throw new ArgumentException("Unknown option " + args[i] + "; " + Usage);
 				}
 			}
 			return o;
@@ -101,9 +95,9 @@ namespace CalvoLio.ApiServer
 
 		private sealed class Answer
 		{
-			public int Status = 200;
-			public string Type = "application/json";
-			public byte[] Body;
+			public readonly int Status;
+			public readonly string Type;
+			public readonly byte[] Body;
 			public Answer(int status, string type, byte[] body) { Status = status; Type = type; Body = body; }
 		}
 
@@ -207,7 +201,7 @@ namespace CalvoLio.ApiServer
 		/// <summary>RFC 5849 HMAC-SHA1 check with the one consumer and, when tokens is given, the secret of a token it holds.</summary>
 		private bool Verify(string method, string url, Dictionary<string, string> query, Dictionary<string, string> form, Dictionary<string, string> oauth, Dictionary<string, string> tokens)
 		{
-			if (!oauth.TryGetValue("oauth_signature", out var signature) || oauth.GetValueOrDefault("oauth_consumer_key") != State.ApiKey) return false;
+			if (!oauth.TryGetValue("oauth_signature", out var signature) || oauth.GetValueOrDefault("oauth_consumer_key") != ServerState.ApiKey) return false;
 			string tokenSecret = "";
 			if (tokens != null)
 				lock (State.Sync)
@@ -216,7 +210,7 @@ namespace CalvoLio.ApiServer
 				.Select(p => (K: Uri.EscapeDataString(p.Key), V: Uri.EscapeDataString(p.Value)))
 				.OrderBy(p => p.K, StringComparer.Ordinal).ThenBy(p => p.V, StringComparer.Ordinal).Select(p => p.K + "=" + p.V);
 			string baseString = method.ToUpperInvariant() + "&" + Uri.EscapeDataString(url) + "&" + Uri.EscapeDataString(string.Join("&", ps));
-			using var hmac = new HMACSHA1(Encoding.UTF8.GetBytes(Uri.EscapeDataString(State.ApiSecret) + "&" + Uri.EscapeDataString(tokenSecret)));
+			using var hmac = new HMACSHA1(Encoding.UTF8.GetBytes(Uri.EscapeDataString(ServerState.ApiSecret) + "&" + Uri.EscapeDataString(tokenSecret)));
 			return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(baseString))) == signature;
 		}
 
@@ -274,14 +268,12 @@ namespace CalvoLio.ApiServer
 				if (album == null || !album.IsAlbum) return Fail(5, "system error");
 				string fileName = h["X-Smug-FileName"] ?? "file";
 				if (bytes.Length > (State.LimitFor(fileName) ?? long.MaxValue)) return Fail(1, "Too many bytes");
-				string md5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant();
-				if (h["Content-MD5"] != null && !string.Equals(h["Content-MD5"], md5, StringComparison.OrdinalIgnoreCase)) return Fail(2, "MD5 mismatch");
+				if (h["Content-MD5"] != null && !string.Equals(h["Content-MD5"], ServerState.Md5(bytes), StringComparison.OrdinalIgnoreCase)) return Fail(2, "MD5 mismatch");
 				string replace = h["X-Smug-ImageUri"];
-				var img = replace == null ? null : album.LiveImages.FirstOrDefault(i => replace.EndsWith(ServerState.ImageUri(i)));
+				var img = replace == null ? null : album.Images.FirstOrDefault(i => replace.EndsWith(ServerState.ImageUri(i)));
 				if (img == null) img = State.AddImage(album, fileName, bytes);
 				else { img.FileName = fileName; ServerState.SetBytes(img, bytes); }
-				img.Title = h["X-Smug-Title"]; img.Caption = h["X-Smug-Caption"]; img.Keywords = h["X-Smug-Keywords"];
-				img.Uploader = h["X-Smug-Uploader"]; img.UploadType = h["X-Smug-UploadType"];
+				img.Title = h["X-Smug-Title"]; img.Caption = h["X-Smug-Caption"]; img.Keywords = h["X-Smug-Keywords"]; img.Uploader = h["X-Smug-Uploader"];
 				return Json(200, new JObject { ["stat"] = "ok", ["method"] = "calvolio.images.upload", ["Image"] = new JObject {
 					["ImageUri"] = ServerState.ImageUri(img), ["AlbumImageUri"] = ServerState.AlbumImageUri(img), ["URL"] = State.WebUriOf(album) + "/i-" + img.Key } });
 			}
@@ -289,13 +281,12 @@ namespace CalvoLio.ApiServer
 
 		private Answer Download(string path, string apiKey)
 		{
-			if (apiKey != State.ApiKey) return Error(401, "Unauthorized");
+			if (apiKey != ServerState.ApiKey) return Error(401, "Unauthorized");
 			var parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
 			ImageRec img;
 			lock (State.Sync) img = parts.Length == 3 ? State.FindImage(parts[1]) : null;
 			if (img == null || img.FileName != parts[2]) return Error(404, "Not Found");
-			string ext = Path.GetExtension(img.FileName).ToLowerInvariant();
-			return new Answer(200, ext == ".png" ? "image/png" : ext == ".jpg" || ext == ".jpeg" ? "image/jpeg" : "application/octet-stream", img.Bytes);
+			return new Answer(200, "application/octet-stream", img.Bytes);
 		}
 
 		// ---- /api/v2 ----
@@ -310,26 +301,20 @@ namespace CalvoLio.ApiServer
 
 			if (action == "authuser" && get) return Ok(Loc(path + "!authuser", "User", s.UserJson()));
 			if (path == "/api/v2/albumtemplate" && action == "userdefault" && get)
-			{
-				var t = new JObject { ["Uri"] = "/api/v2/albumtemplate!userdefault", ["Name"] = "Default" };
-				if (s.TemplatePrivacy != null) t["Privacy"] = s.TemplatePrivacy;
-				return Ok(Loc(t.Value<string>("Uri"), "AlbumTemplateUserDefault", t));
-			}
+				return Ok(Loc(path + "!userdefault", "AlbumTemplateUserDefault", new JObject { ["Privacy"] = s.TemplatePrivacy }));
 			if (path == "/api/v2/permissions" && get) return Ok(Loc(path, "Permission", new JObject { ["IdentityId"] = s.IdentityId }));
 			if (path.StartsWith("/api/v2/user/"))
 			{
 				if (!string.Equals(path.Substring(13), s.Nickname, StringComparison.OrdinalIgnoreCase)) return Error(404, "Not Found");
-				if (action == null && get) return Ok(Loc(s.UserUri, "User", s.UserJson()));
 				if (action == "uploadlimits" && get) return Ok(Loc(s.UserUri + "!uploadlimits", "UserUploadLimits", s.LimitsJson()));
 				if (action == "imagesignature" && post) return ImageSignature(body);
 				return Error(404, "Not Found");
 			}
-			var im = Regex.Match(path, "^/api/v2/(?:album/([^/]+)/)?image/([^/-]+)-0$");
+			var im = Regex.Match(path, "^/api/v2/image/([^/-]+)-0$");
 			if (im.Success && get)
 			{
-				var img = s.FindImage(im.Groups[2].Value);
-				if (img == null || (im.Groups[1].Success && img.Album.AlbumKey != im.Groups[1].Value)) return Error(404, "Not Found");
-				return Ok(Loc(path, im.Groups[1].Success ? "AlbumImage" : "Image", s.ImageJson(img, im.Groups[1].Success)));
+				var img = s.FindImage(im.Groups[1].Value);
+				return img == null ? Error(404, "Not Found") : Ok(Loc(path, "Image", s.ImageJson(img)));
 			}
 
 			var node = s.FindByUri(path);
@@ -338,13 +323,13 @@ namespace CalvoLio.ApiServer
 			switch (action)
 			{
 				case null when get:
-					return Ok(Loc(path, path.StartsWith("/api/v2/node/") ? "Node" : node.IsAlbum ? "Album" : "Folder", s.NodeJson(node)));
+					return Ok(Loc(path, node.IsAlbum ? "Album" : "Folder", s.NodeJson(node)));
 				case "folders" when get && !node.IsAlbum:
 					return Page(uri + "!folders", "Folder", node.Children.Where(c => !c.IsAlbum).Select(s.NodeJson), q);
 				case "albums" when get && !node.IsAlbum:
 					return Page(uri + "!albums", "Album", node.Children.Where(c => c.IsAlbum).Select(s.NodeJson), q);
 				case "images" when get && node.IsAlbum:
-					return Page(uri + "!images", "AlbumImage", node.LiveImages.Select(i => s.ImageJson(i, true)), q);
+					return Page(uri + "!images", "AlbumImage", node.Images.Select(s.ImageJson), q);
 				case "folders" when post && !node.IsAlbum:
 				case "albums" when post && !node.IsAlbum:
 					return Create(node, action == "albums", body);
@@ -371,11 +356,11 @@ namespace CalvoLio.ApiServer
 			return Ok(r);
 		}
 
-		/// <summary>POST !folders / !albums: Name (or Title) required; UrlName clash renamed with AutoRename, else 409.</summary>
+		/// <summary>POST !folders / !albums: Name required; UrlName clash renamed with AutoRename, else 409.</summary>
 		private Answer Create(Node parent, bool album, JObject b)
 		{
 			string Field(string name) { var v = b.Value<string>(name); return string.IsNullOrEmpty(v) ? null : v; }
-			string name = Field("Name") ?? Field("Title");
+			string name = Field("Name");
 			string urlName = Field("UrlName") ?? (name == null ? null : ServerState.Nice(name));
 			string privacy = Field("Privacy") ?? "Public", security = Field("SecurityType") ?? "None";
 			if (name == null || string.IsNullOrEmpty(urlName)) return Error(400, "Name and UrlName are required");
@@ -384,13 +369,13 @@ namespace CalvoLio.ApiServer
 			if (security == "Password" && Field("Password") == null) return Error(400, "Password required");
 			var node = State.Add(parent, album, name, urlName, string.Equals(Field("AutoRename"), "true", StringComparison.OrdinalIgnoreCase));
 			if (node == null) return Error(409, "Conflict");
-			node.Description = Field("Description"); node.Keywords = Field("Keywords"); node.Privacy = privacy; node.SecurityType = security;
+			node.Description = Field("Description"); node.Privacy = privacy; node.SecurityType = security;
 			if (security == "Password") { node.Password = Field("Password"); node.PasswordHint = Field("PasswordHint"); }
 			node.SortMethod = Field("SortMethod"); node.SortDirection = Field("SortDirection");
 			return Ok(Loc(State.UriOf(node), album ? "Album" : "Folder", State.NodeJson(node)), 201);
 		}
 
-		/// <summary>Matches each Metadata entry by MD5 (or by FileName and FileSize) among the account's images, within SearchScopeURI when given.</summary>
+		/// <summary>Matches each Metadata entry's MD5 among the account's images (those of removed galleries too), within SearchScopeURI when given.</summary>
 		private Answer ImageSignature(JObject b)
 		{
 			Node scope = null;
@@ -400,13 +385,9 @@ namespace CalvoLio.ApiServer
 			var matches = new JObject();
 			foreach (var entry in (b["Metadata"] as JObject ?? new JObject()).Properties())
 			{
-				var m = (JObject)entry.Value;
-				string md5 = m.Value<string>("MD5"), fileName = m.Value<string>("FileName");
-				long? size = m.Value<long?>("FileSize");
-				var found = State.Images.Where(i => (scope == null || i.Album.Within(scope))
-					&& (md5 != null ? string.Equals(i.Md5, md5, StringComparison.OrdinalIgnoreCase) : i.FileName == fileName && (size == null || i.Bytes.Length == size)))
-					.Select(i => new JObject { ["ImageURI"] = ServerState.ImageUri(i), ["AlbumImageURI"] = ServerState.AlbumImageUri(i), ["MatchScopeURI"] = State.UriOf(i.Album),
-						["FileName"] = i.FileName, ["MD5"] = i.Md5, ["Deleted"] = i.Deleted }).ToList();
+				string md5 = ((JObject)entry.Value).Value<string>("MD5");
+				var found = State.Images.Where(i => (scope == null || i.Album.Within(scope)) && string.Equals(i.Md5, md5, StringComparison.OrdinalIgnoreCase))
+					.Select(i => new JObject { ["ImageURI"] = ServerState.ImageUri(i), ["MatchScopeURI"] = State.UriOf(i.Album), ["FileName"] = i.FileName, ["MD5"] = i.Md5 }).ToList();
 				if (found.Count > 0 || !exclude) matches[entry.Name] = new JArray(found);
 			}
 			return Ok(Loc(State.UserUri + "!imagesignature", "ImageSignature", new JObject { ["Matches"] = matches }));

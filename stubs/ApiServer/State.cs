@@ -13,7 +13,7 @@ namespace CalvoLio.ApiServer
 	public class Node
 	{
 		public bool IsAlbum;
-		public string NodeId, AlbumKey, Name, UrlName, Description, Keywords, Password, PasswordHint, SortMethod, SortDirection;
+		public string NodeId, AlbumKey, Name, UrlName, Description, Password, PasswordHint, SortMethod, SortDirection;
 		public string Privacy = "Public", SecurityType = "None";
 		public Node Parent;
 		public bool Removed;
@@ -21,16 +21,14 @@ namespace CalvoLio.ApiServer
 		public readonly List<ImageRec> Images = new List<ImageRec>();
 		public readonly List<string> Grants = new List<string>();
 		public string UrlPath => Parent == null ? "" : Parent.UrlPath + "/" + UrlName;
-		public IEnumerable<ImageRec> LiveImages => Images.Where(i => !i.Deleted);
 		public bool Within(Node scope) { for (var n = this; n != null; n = n.Parent) if (n == scope) return !Removed; return false; }
 	}
 
 	public class ImageRec
 	{
-		public string Key, FileName, Title, Caption, Keywords, Md5, Uploader, UploadType;
+		public string Key, FileName, Title, Caption, Keywords, Md5, Uploader;
 		public byte[] Bytes;
 		public DateTime LastUpdated;
-		public bool Deleted;
 		public Node Album;
 	}
 
@@ -44,8 +42,11 @@ namespace CalvoLio.ApiServer
 
 	public class ServerState
 	{
+		/// <summary>The one consumer it knows: the key and secret the program signs with.</summary>
+		public const string ApiKey = "YOUR_API_KEY", ApiSecret = "YOUR_API_SECRET";
+
 		public readonly object Sync = new object();
-		public string BaseUrl, Nickname, Email, Password, Otp, Name, Plan, RefTag, IdentityId, TemplatePrivacy, ApiKey, ApiSecret;
+		public string BaseUrl, Nickname, Email, Password, Otp, TemplatePrivacy, Name = "John Doe", Plan = "Pro";
 		public readonly Node Root;
 		public readonly List<ImageRec> Images = new List<ImageRec>();
 		public readonly List<UploadLimit> UploadLimits;
@@ -55,8 +56,7 @@ namespace CalvoLio.ApiServer
 
 		public ServerState(ServerOptions o)
 		{
-			Nickname = o.Nickname; Email = o.Email; Password = o.Password; Otp = o.Otp; Name = o.Name; Plan = o.Plan; RefTag = o.RefTag;
-			IdentityId = o.IdentityId ?? "identity-" + o.Nickname; TemplatePrivacy = o.TemplatePrivacy; ApiKey = o.ApiKey; ApiSecret = o.ApiSecret;
+			Nickname = o.Nickname; Email = o.Email; Password = o.Password; Otp = o.Otp; TemplatePrivacy = o.TemplatePrivacy;
 			Root = NewNode(null, false, o.Nickname, "");
 			UploadLimits = new List<UploadLimit> {
 				new UploadLimit { Type = "Image", MaxSize = o.ImageMaxBytes, Accepted = new[] { "jpg", "jpeg", "png", "gif", "heic" } },
@@ -67,6 +67,7 @@ namespace CalvoLio.ApiServer
 		}
 
 		public static string Token() => Convert.ToHexString(RandomNumberGenerator.GetBytes(12)).ToLowerInvariant();
+		public static string Md5(byte[] bytes) => Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant();
 
 		private Node NewNode(Node parent, bool album, string name, string urlName)
 		{
@@ -94,7 +95,7 @@ namespace CalvoLio.ApiServer
 		public Node AddFolder(Node parent, string name) => Add(parent ?? Root, false, name);
 		public Node AddAlbum(Node parent, string name) => Add(parent ?? Root, true, name);
 
-		/// <summary>Takes a node (and all below it) out of the tree; images of a removed gallery stay in Images.</summary>
+		/// <summary>Takes a node (and all below it) out of the tree; images of a removed gallery stay in Images, as on the real service.</summary>
 		public void Remove(Node node)
 		{
 			node.Parent?.Children.Remove(node);
@@ -114,7 +115,7 @@ namespace CalvoLio.ApiServer
 		public static void SetBytes(ImageRec img, byte[] bytes)
 		{
 			img.Bytes = bytes;
-			img.Md5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant();
+			img.Md5 = Md5(bytes);
 			img.LastUpdated = DateTime.UtcNow;
 		}
 
@@ -125,7 +126,7 @@ namespace CalvoLio.ApiServer
 			return s.Length > 0 ? char.ToUpperInvariant(s[0]) + s.Substring(1) : s;
 		}
 
-		public Node FindFolder(string urlPath)
+		private Node FindFolder(string urlPath)
 		{
 			Node n = Root;
 			foreach (var part in urlPath.Split('/', StringSplitOptions.RemoveEmptyEntries))
@@ -136,9 +137,9 @@ namespace CalvoLio.ApiServer
 			return n;
 		}
 
-		public Node FindNodeId(string id) => nodes.TryGetValue(id, out var n) && !n.Removed ? n : null;
-		public Node FindAlbum(string key) => nodes.Values.FirstOrDefault(n => n.AlbumKey == key && !n.Removed);
-		public ImageRec FindImage(string key) => Images.FirstOrDefault(i => i.Key == key && !i.Deleted && !i.Album.Removed);
+		private Node FindNodeId(string id) => nodes.TryGetValue(id, out var n) && !n.Removed ? n : null;
+		private Node FindAlbum(string key) => nodes.Values.FirstOrDefault(n => n.AlbumKey == key && !n.Removed);
+		public ImageRec FindImage(string key) => Images.FirstOrDefault(i => i.Key == key && !i.Album.Removed);
 
 		/// <summary>Folder, gallery or node for an API path (or absolute URL); null when it is not held.</summary>
 		public Node FindByUri(string uri)
@@ -156,67 +157,40 @@ namespace CalvoLio.ApiServer
 		// ---- JSON shapes, as the library reads them ----
 
 		public string UserUri => "/api/v2/user/" + Nickname;
+		public string IdentityId => "identity-" + Nickname;
 		public string UriOf(Node n) => n.IsAlbum ? "/api/v2/album/" + n.AlbumKey : "/api/v2/folder/user/" + Nickname + n.UrlPath;
 		public string WebUriOf(Node n) => BaseUrl + "/" + Nickname + n.UrlPath + (n.IsAlbum ? "/n-" + n.AlbumKey : "");
 		public static string ImageUri(ImageRec i) => "/api/v2/image/" + i.Key + "-0";
 		public static string AlbumImageUri(ImageRec i) => "/api/v2/album/" + i.Album.AlbumKey + "/image/" + i.Key + "-0";
 		public string DownloadUrl(ImageRec i) => BaseUrl + "/download/" + i.Key + "/" + Uri.EscapeDataString(i.FileName);
-		public static string Date(DateTime d) => d.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'+00:00'");
+		private static string Date(DateTime d) => d.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'+00:00'");
 
-		private ImageRec Highlight(Node n) => n.IsAlbum ? n.LiveImages.FirstOrDefault() : n.Children.Select(Highlight).FirstOrDefault(i => i != null);
+		private ImageRec Highlight(Node n) => n.IsAlbum ? n.Images.FirstOrDefault() : n.Children.Select(Highlight).FirstOrDefault(i => i != null);
 
-		private JObject Uris(Node n)
-		{
-			string uri = UriOf(n);
-			var uris = new JObject { ["Node"] = "/api/v2/node/" + n.NodeId };
-			if (n.IsAlbum) uris["AlbumImages"] = uri + "!images";
-			else { uris["Folders"] = uri + "!folders"; uris["FolderAlbums"] = uri + "!albums"; }
-			var h = Highlight(n);
-			if (h != null)
-				uris["HighlightImage"] = new JObject {
-					["Uri"] = "/api/v2/highlight/node/" + n.NodeId,
-					["Image"] = new JObject {
-						["Uri"] = ImageUri(h), ["ImageKey"] = h.Key,
-						["Uris"] = new JObject { ["ImageSizeDetails"] = new JObject {
-							["Uri"] = ImageUri(h) + "!sizedetails",
-							["ImageSizeDetails"] = new JObject { ["ImageSizeSmall"] = new JObject { ["Url"] = DownloadUrl(h) } } } } } };
-			return uris;
-		}
-
+		/// <summary>A folder or gallery; its highlight image (the first image within it) expanded down to the small size's Url.</summary>
 		public JObject NodeJson(Node n)
 		{
 			var j = new JObject {
-				["Uri"] = UriOf(n), ["WebUri"] = WebUriOf(n), ["NodeID"] = n.NodeId, ["Name"] = n.Name, ["UrlName"] = n.UrlName,
-				["UrlPath"] = n.UrlPath, ["Description"] = n.Description ?? "", ["Keywords"] = n.Keywords ?? "",
-				["Privacy"] = n.Privacy, ["SecurityType"] = n.SecurityType, ["PasswordHint"] = n.PasswordHint ?? "", ["ResponseLevel"] = "Full",
+				["Uri"] = UriOf(n), ["WebUri"] = WebUriOf(n), ["NodeID"] = n.NodeId, [n.IsAlbum ? "Title" : "Name"] = n.Name,
+				["Description"] = n.Description ?? "", ["Privacy"] = n.Privacy, ["SecurityType"] = n.SecurityType, ["Uris"] = new JObject(),
 			};
-			if (n.IsAlbum)
-			{
-				j["AlbumKey"] = n.AlbumKey; j["Title"] = n.Name; j["ImageCount"] = n.LiveImages.Count();
-				j["ImagesLastUpdated"] = Date(n.LiveImages.Select(i => i.LastUpdated).DefaultIfEmpty(DateTime.UnixEpoch).Max());
-			}
-			else
-			{
-				j["IsEmpty"] = n.Children.Count == 0; j["SortMethod"] = n.SortMethod ?? "SortIndex"; j["SortDirection"] = n.SortDirection ?? "Ascending";
-			}
-			j["Uris"] = Uris(n);
+			if (n.IsAlbum) j["ImageCount"] = n.Images.Count;
+			else { j["UrlPath"] = n.UrlPath; j["IsEmpty"] = n.Children.Count == 0; }
+			if (Highlight(n) is ImageRec h)
+				j["Uris"]["HighlightImage"] = new JObject { ["Image"] = new JObject { ["Uris"] = new JObject { ["ImageSizeDetails"] = new JObject {
+					["ImageSizeDetails"] = new JObject { ["ImageSizeSmall"] = new JObject { ["Url"] = DownloadUrl(h) } } } } } };
 			return j;
 		}
 
-		public JObject ImageJson(ImageRec i, bool inAlbum) => new JObject {
-			["Uri"] = inAlbum ? AlbumImageUri(i) : ImageUri(i), ["ImageKey"] = i.Key, ["FileName"] = i.FileName, ["Title"] = i.Title ?? "",
-			["Caption"] = i.Caption ?? "", ["Keywords"] = i.Keywords ?? "", ["LastUpdated"] = Date(i.LastUpdated),
-			["ArchivedUri"] = DownloadUrl(i), ["ArchivedSize"] = i.Bytes.Length, ["ArchivedMD5"] = i.Md5,
-			["Uris"] = new JObject { ["Image"] = ImageUri(i), ["ImageAlbum"] = UriOf(i.Album) },
+		public JObject ImageJson(ImageRec i) => new JObject {
+			["Uri"] = ImageUri(i), ["ImageKey"] = i.Key, ["FileName"] = i.FileName, ["LastUpdated"] = Date(i.LastUpdated),
+			["Uris"] = new JObject { ["Image"] = ImageUri(i) },
 		};
 
+		/// <summary>The user; the name is read from the expanded UserProfile.</summary>
 		public JObject UserJson() => new JObject {
-			["Uri"] = UserUri, ["WebUri"] = BaseUrl + "/" + Nickname, ["NickName"] = Nickname, ["Name"] = Name, ["Plan"] = Plan, ["RefTag"] = RefTag,
-			["ViewPassHint"] = "", ["ResponseLevel"] = "Full",
-			["Uris"] = new JObject {
-				["Node"] = "/api/v2/node/" + Root.NodeId, ["Folder"] = UriOf(Root),
-				["UserProfile"] = new JObject { ["Uri"] = UserUri + "!profile", ["UserProfile"] = new JObject {
-					["Uri"] = UserUri + "!profile", ["DisplayName"] = Name, ["Uris"] = new JObject { ["User"] = UserUri } } } },
+			["Uri"] = UserUri, ["WebUri"] = BaseUrl + "/" + Nickname, ["NickName"] = Nickname, ["Plan"] = Plan, ["RefTag"] = "ref-" + Nickname,
+			["Uris"] = new JObject { ["UserProfile"] = new JObject { ["UserProfile"] = new JObject { ["DisplayName"] = Name, ["Uris"] = new JObject() } } },
 		};
 
 		public JArray LimitsJson()

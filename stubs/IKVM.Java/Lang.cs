@@ -5,7 +5,6 @@ namespace java.lang
 {
 	public class Throwable : Exception
 	{
-		public Throwable() { }
 		public Throwable(string message) : base(message) { }
 		public Throwable(string message, Exception cause) : base(message, cause) { }
 	}
@@ -27,8 +26,8 @@ namespace java.lang
 
 	public class ClassLoader
 	{
-		public System.Reflection.Assembly Assembly { get; }
-		public ClassLoader(System.Reflection.Assembly assembly) { Assembly = assembly; }
+		internal System.Reflection.Assembly Assembly { get; }
+		internal ClassLoader(System.Reflection.Assembly assembly) { Assembly = assembly; }
 	}
 
 	/// <summary>The current managed thread; each thread keeps its own context class loader.</summary>
@@ -37,16 +36,14 @@ namespace java.lang
 		[ThreadStatic] private static Thread current;
 		private ClassLoader contextClassLoader;
 		public static Thread currentThread() => current ??= new Thread();
-		public ClassLoader getContextClassLoader() => contextClassLoader;
 		public void setContextClassLoader(ClassLoader loader) { contextClassLoader = loader; }
 	}
 
 	public sealed class Long
 	{
 		private readonly long value;
-		public Long(long value) { this.value = value; }
+		private Long(long value) { this.value = value; }
 		public static Long valueOf(string s) => new Long(long.Parse(s, System.Globalization.CultureInfo.InvariantCulture));
 		public long longValue() => value;
-		public override string ToString() => value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 	}
 }

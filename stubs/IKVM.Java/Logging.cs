@@ -18,11 +18,9 @@ namespace java.util.logging
 	}
 
 	/// <summary>Levels are single instances, so they compare with ==.</summary>
-	public class Level
+	public sealed class Level
 	{
-		public static readonly Level SEVERE = new Level("SEVERE");
-		private readonly string name;
-		protected Level(string name) { this.name = name; }
-		public override string ToString() => name;
+		public static readonly Level SEVERE = new Level();
+		private Level() { }
 	}
 }

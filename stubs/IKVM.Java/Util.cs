@@ -21,12 +21,11 @@ namespace java.util
 	{
 		private readonly List<object> items = new List<object>();
 		public ArrayList() { }
+		/// <summary>A copy of c, which is a java.util.List (the only Collection here).</summary>
 		public ArrayList(Collection c)
 		{
-			if (c is List list)
-				for (int i = 0; i < list.size(); i++) items.Add(list.get(i));
-			else if (c != null)
-				throw new ArgumentException("only a java.util.List can be copied");
+			var list = (List)c;
+			for (int i = 0; i < list.size(); i++) items.Add(list.get(i));
 		}
 		public bool add(object o) { items.Add(o); return true; }
 		public int size() => items.Count;
@@ -63,11 +62,7 @@ namespace java.util
 			tokens = str.Split(delim.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 		}
 		public bool hasMoreElements() => next < tokens.Length;
-		public string nextToken()
-		{
-			if (next >= tokens.Length) throw new InvalidOperationException("no more tokens");
-			return tokens[next++];
-		}
+		public string nextToken() => tokens[next++];
 	}
 
 	/// <summary>A point in time as milliseconds since 1970-01-01 UTC.</summary>

@@ -8,7 +8,7 @@ using MetroLog.Targets;
 
 namespace MetroLog
 {
-	public enum LogLevel { Trace, Debug, Info, Warn, Error, Fatal }
+	public enum LogLevel { Trace, Debug, Error, Fatal }
 
 	public interface ILogger
 	{
@@ -27,7 +27,7 @@ namespace MetroLog
 		private readonly LoggingConfiguration _config;
 		private readonly ConcurrentDictionary<string, ILogger> _loggers = new ConcurrentDictionary<string, ILogger>();
 
-		public LogManager(LoggingConfiguration config) { _config = config; }
+		internal LogManager(LoggingConfiguration config) { _config = config; }
 
 		public ILogger GetLogger(string name) => _loggers.GetOrAdd(name ?? "", n => new Logger(n, _config));
 	}
@@ -35,7 +35,7 @@ namespace MetroLog
 	public class LoggingConfiguration
 	{
 		private readonly List<(LogLevel Min, LogLevel Max, Target Target)> _targets = new List<(LogLevel, LogLevel, Target)>();
-		private readonly Target _console = new ConsoleTarget();
+		private readonly ConsoleTarget _console = new ConsoleTarget();
 
 		public bool IsEnabled { get; set; } = true;
 

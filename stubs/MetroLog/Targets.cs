@@ -1,4 +1,4 @@
-// Stand-in for MetroLog.Targets (Target, FileTargetBase, FileTarget, ConsoleTarget): the file target appends lines
+// Stand-in for MetroLog.Targets (Target, FileTargetBase, FileTarget; ConsoleTarget, the default): the file target appends lines
 // to one file per day in its folder and deletes that folder's log files older than RetainDays.
 using System;
 using System.IO;
@@ -10,19 +10,19 @@ namespace MetroLog.Targets
 		protected internal abstract void Write(string line);
 	}
 
-	public class ConsoleTarget : Target
+	internal class ConsoleTarget : Target
 	{
 		protected internal override void Write(string line) => Console.WriteLine(line);
 	}
 
 	public abstract class FileTargetBase : Target
 	{
+		private readonly string _folder;
 		private StreamWriter _writer;
 		private string _path;
 
-		protected FileTargetBase(string folder) { Folder = folder; }
+		protected FileTargetBase(string folder) { _folder = folder; }
 
-		public string Folder { get; }
 		public bool KeepLogFilesOpenForWrite { get; set; }
 		public int RetainDays { get; set; } = 30;
 
@@ -30,13 +30,13 @@ namespace MetroLog.Targets
 		{
 			lock (this)
 			{
-				string path = Path.Combine(Folder, "Log - " + DateTime.Now.ToString("yyyyMMdd") + ".log");
+				string path = Path.Combine(_folder, "Log - " + DateTime.Now.ToString("yyyyMMdd") + ".log");
 				if (path != _path)
 				{
 					_writer?.Dispose();
 					_writer = null;
 					_path = path;
-					Directory.CreateDirectory(Folder);
+					Directory.CreateDirectory(_folder);
 					DeleteOldFiles();
 				}
 				if (!KeepLogFilesOpenForWrite)
@@ -54,7 +54,7 @@ namespace MetroLog.Targets
 		private void DeleteOldFiles()
 		{
 			DateTime limit = DateTime.Now.Date.AddDays(-RetainDays);
-			foreach (string file in Directory.GetFiles(Folder, "Log - *.log"))
+			foreach (string file in Directory.GetFiles(_folder, "Log - *.log"))
 				if (File.GetLastWriteTime(file) < limit) File.Delete(file);
 		}
 	}

@@ -4,7 +4,7 @@ namespace org.scribe.model
 	public class Token
 	{
 		private readonly string token, secret, rawResponse;
-		public Token(string token, string secret, string rawResponse = null)
+		public Token(string token, string secret, string rawResponse)
 		{
 			this.token = token;
 			this.secret = secret;
@@ -23,5 +23,5 @@ namespace org.scribe.model
 		public string getValue() => value;
 	}
 
-	public enum Verb { GET, POST }
+	public enum Verb { POST }
 }

@@ -17,7 +17,7 @@ namespace org.scribe.builder.api
 		public abstract string getAuthorizationUrl(Token requestToken);
 		public virtual Verb getRequestTokenVerb() => Verb.POST;
 		public virtual Verb getAccessTokenVerb() => Verb.POST;
-		public virtual TimestampService getTimestampService() => new TimestampService();
+		public TimestampService getTimestampService() => new TimestampService();
 	}
 }
 
@@ -57,7 +57,7 @@ namespace org.scribe.oauth
 		/// <summary>Signed request to a token endpoint; the answer is form-encoded oauth_token and oauth_token_secret.</summary>
 		private Token TokenRequest(Verb verb, string url, Token token, KeyValuePair<string, string> extra)
 		{
-			var method = verb == Verb.GET ? HttpMethod.Get : HttpMethod.Post;
+			var method = new HttpMethod(verb.ToString());
 			using var request = new HttpRequestMessage(method, url);
 			request.Headers.TryAddWithoutValidation("Authorization",
 				HMACSha1Signer.AuthorizationHeader(method.Method, url, null, apiKey, apiSecret, token?.getToken(), token?.getSecret(), extra));

@@ -11,7 +11,7 @@ namespace org.scribe.services
 	public class TimestampService
 	{
 		/// <summary>Seconds since 1970-01-01 UTC by the local clock.</summary>
-		public virtual string getTimestampInSeconds() => DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+		public string getTimestampInSeconds() => DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
 	}
 
 	public static class HMACSha1Signer
@@ -19,17 +19,7 @@ namespace org.scribe.services
 		private static readonly TimestampService Clock = new TimestampService();
 
 		/// <summary>RFC 3986 percent-encoding of the UTF-8 bytes: only A-Z a-z 0-9 - . _ ~ stay.</summary>
-		public static string Encode(string s)
-		{
-			var sb = new StringBuilder();
-			foreach (byte b in Encoding.UTF8.GetBytes(s ?? ""))
-			{
-				char c = (char)b;
-				if (c is >= 'A' and <= 'Z' or >= 'a' and <= 'z' or >= '0' and <= '9' or '-' or '.' or '_' or '~') sb.Append(c);
-				else sb.Append('%').Append(b.ToString("X2"));
-			}
-			return sb.ToString();
-		}
+		public static string Encode(string s) => Uri.EscapeDataString(s ?? "");
 
 		/// <summary>
 		/// The value of the Authorization header for a request to url (its query is signed too), with
@@ -52,7 +42,8 @@ namespace org.scribe.services
 
 			var uri = new Uri(url);
 			var all = oauth.Concat(QueryParams(uri.Query)).Concat(formParams ?? Enumerable.Empty<KeyValuePair<string, string>>())
-				.Select(p => Encode(p.Key) + "=" + Encode(p.Value)).OrderBy(p => p, StringComparer.Ordinal);
+				.Select(p => (K: Encode(p.Key), V: Encode(p.Value))).OrderBy(p => p.K, StringComparer.Ordinal).ThenBy(p => p.V, StringComparer.Ordinal)
+				.Select(p => p.K + "=" + p.V);
 			string normalizedUrl = uri.Scheme.ToLowerInvariant() + "://" + uri.Host.ToLowerInvariant() + (uri.IsDefaultPort ? "" : ":" + uri.Port) + uri.AbsolutePath;
 			string baseString = method.ToUpperInvariant() + "&" + Encode(normalizedUrl) + "&" + Encode(string.Join("&", all));
 

@@ -36,7 +36,6 @@ namespace Amib.Threading
 		/// <summary>How many work items may run at once; lowering it lets running items finish.</summary>
 		public int Concurrency
 		{
-			get { lock (_lock) return _concurrency; }
 			set { lock (_lock) { _concurrency = value; StartWorkers(); Monitor.PulseAll(_lock); } }
 		}
 
@@ -128,13 +127,16 @@ namespace Amib.Threading
 				WorkItem item;
 				lock (_lock)
 				{
+					bool timedOut = false;
 					while (_shutdown || _queue.Count == 0 || _running.Count >= _concurrency)
 					{
-						if (_shutdown || !Monitor.Wait(_lock, _idleTimeoutMs))
+						// An item queued just as the wait timed out was counted on this worker: it stays for it.
+						if (_shutdown || timedOut)
 						{
 							_threads--;
 							return;
 						}
+						timedOut = !Monitor.Wait(_lock, _idleTimeoutMs);
 					}
 					item = _queue.First.Value;
 					_queue.RemoveFirst();

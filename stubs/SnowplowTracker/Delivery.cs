@@ -1,6 +1,6 @@
 // Stand-in for Snowplow.Tracker.Endpoints, .Emitters, .Queues and .Storage: the analytics collector is not rebuilt,
-// so the endpoint only names it; the emitter puts each payload on the persistent queue, which appends it as one JSON
-// line to the storage file.
+// so nothing is sent to the endpoint; the emitter puts each payload on the persistent queue, which appends it as one
+// JSON line to the storage file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,20 +12,17 @@ using Snowplow.Tracker.Storage;
 
 namespace Snowplow.Tracker.Endpoints
 {
-	public enum HttpProtocol { HTTP, HTTPS }
+	public enum HttpProtocol { HTTPS }
 
-	public enum HttpMethod { GET, POST }
+	public enum HttpMethod { POST }
 
+	/// <summary>The collector the events would go to; nothing is sent to it.</summary>
 	public class SnowplowHttpCollectorEndpoint
 	{
-		/// <summary>Only the collector's address is kept; nothing is sent to it.</summary>
 		public SnowplowHttpCollectorEndpoint(string host, HttpProtocol protocol, int port, HttpMethod method,
 			object postPath, object callback, int postByteLimit, int getByteLimit, ILogger logger)
 		{
-			Url = protocol.ToString().ToLowerInvariant() + "://" + host + ":" + port;
 		}
-
-		public string Url { get; }
 	}
 }
 
@@ -42,7 +39,7 @@ namespace Snowplow.Tracker.Emitters
 			_queue = queue;
 		}
 
-		public void Input(Dictionary<string, object> payload) => _queue.Enqueue(payload);
+		internal void Input(Dictionary<string, object> payload) => _queue.Enqueue(payload);
 	}
 }
 
@@ -59,7 +56,7 @@ namespace Snowplow.Tracker.Queues
 			_adapter = adapter;
 		}
 
-		public void Enqueue(Dictionary<string, object> payload) => _storage.Put(_adapter.ToJson(payload));
+		internal void Enqueue(Dictionary<string, object> payload) => _storage.Put(_adapter.ToJson(payload));
 	}
 }
 
@@ -77,7 +74,7 @@ namespace Snowplow.Tracker.Storage
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
 		}
 
-		public void Put(string json)
+		internal void Put(string json)
 		{
 			lock (this)
 			{

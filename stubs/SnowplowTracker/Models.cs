@@ -26,7 +26,7 @@ namespace Snowplow.Tracker.Models
 		}
 
 		/// <summary>A copy of the fields set so far.</summary>
-		public Dictionary<string, object> GetFields()
+		internal Dictionary<string, object> GetFields()
 		{
 			lock (_fields) return new Dictionary<string, object>(_fields);
 		}
@@ -37,7 +37,7 @@ namespace Snowplow.Tracker.Models.Adapters
 {
 	public class PayloadToJsonString
 	{
-		public string ToJson(Dictionary<string, object> payload) => JsonSerializer.Serialize(payload);
+		internal string ToJson(Dictionary<string, object> payload) => JsonSerializer.Serialize(payload);
 	}
 }
 

@@ -17,11 +17,10 @@ namespace Snowplow.Tracker
 		private AsyncEmitter _emitter;
 		private Subject _subject;
 		private string _appId;
-		private ILogger _logger;
 
 		private Tracker() { }
 
-		/// <summary>The session, namespace, flag and platform/context arguments are accepted and not used here.</summary>
+		/// <summary>The session, namespace, flag, platform/context and logger arguments are accepted and not used here.</summary>
 		public void Start(AsyncEmitter emitter, Subject subject, object clientSession, string trackerNamespace, string appId,
 			bool encodeBase64, bool synchronous, object platform, object desktopContext, object mobileContext, ILogger logger)
 		{
@@ -30,7 +29,6 @@ namespace Snowplow.Tracker
 				_emitter = emitter;
 				_subject = subject;
 				_appId = appId;
-				_logger = logger;
 			}
 		}
 
@@ -50,7 +48,6 @@ namespace Snowplow.Tracker
 				payload["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 				payload["app_id"] = _appId;
 				_emitter.Input(payload);
-				_logger?.Info("Tracked event " + payload["event_id"]);
 			}
 		}
 
@@ -68,8 +65,8 @@ namespace Snowplow.Tracker
 
 namespace Snowplow.Tracker.Logging
 {
+	/// <summary>Only passed along (as null) by the program.</summary>
 	public interface ILogger
 	{
-		void Info(string message);
 	}
 }

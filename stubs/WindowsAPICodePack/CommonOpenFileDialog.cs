@@ -1,5 +1,5 @@
-// Stand-in for Microsoft.WindowsAPICodePack.Dialogs (CommonOpenFileDialog, CommonFileDialogResult): hands on to the
-// WinForms FolderBrowserDialog when picking folders, else to the WinForms OpenFileDialog, owned by the WPF window.
+// Stand-in for Microsoft.WindowsAPICodePack.Dialogs (CommonOpenFileDialog, CommonFileDialogResult): a folder picker
+// (the only use the program makes of it) that hands on to the WinForms FolderBrowserDialog, owned by the WPF window.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -7,7 +7,7 @@ using WindowInteropHelper = System.Windows.Interop.WindowInteropHelper;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
 {
-	public enum CommonFileDialogResult { None, Ok, Cancel }
+	public enum CommonFileDialogResult { Ok, Cancel }
 
 	public class CommonOpenFileDialog
 	{
@@ -17,21 +17,12 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
 		public CommonFileDialogResult ShowDialog(System.Windows.Window owner)
 		{
-			IWin32Window ownerHandle = owner == null ? null : new Owner(new WindowInteropHelper(owner).Handle);
-			DialogResult result;
-			if (IsFolderPicker)
-			{
-				using var dialog = new FolderBrowserDialog { Multiselect = Multiselect };
-				result = dialog.ShowDialog(ownerHandle);
-				if (result == DialogResult.OK) FileNames = dialog.SelectedPaths;
-			}
-			else
-			{
-				using var dialog = new OpenFileDialog { Multiselect = Multiselect };
-				result = dialog.ShowDialog(ownerHandle);
-				if (result == DialogResult.OK) FileNames = dialog.FileNames;
-			}
-			return result == DialogResult.OK ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
+			if (!IsFolderPicker) throw new NotSupportedException("Only folders can be picked");
+			using var dialog = new FolderBrowserDialog { Multiselect = Multiselect };
+			if (dialog.ShowDialog(owner == null ? null : new Owner(new WindowInteropHelper(owner).Handle)) != DialogResult.OK)
+				return CommonFileDialogResult.Cancel;
+			FileNames = dialog.SelectedPaths;
+			return CommonFileDialogResult.Ok;
 		}
 
 		private sealed class Owner : IWin32Window

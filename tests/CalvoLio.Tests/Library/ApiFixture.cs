@@ -11,9 +11,6 @@ namespace CalvoLio.Tests.Library
 	/// </summary>
 	public sealed class ApiFixture : IDisposable
 	{
-		private static readonly object InitLock = new object();
-		private static bool initialized;
-
 		public ApiServer.ApiServer Server { get; }
 		public ServerState State => Server.State;
 		public ApiAuthentication Auth { get; }
@@ -22,12 +19,8 @@ namespace CalvoLio.Tests.Library
 		{
 			Server = ApiServer.ApiServer.Start(new ServerOptions { Port = 0 });
 			Environment.SetEnvironmentVariable("CALVOLIO_API_BASE", Server.BaseUrl);
-			lock (InitLock)
-			{
-				// Api.Initialize appends the default parameters on every call.
-				if (!initialized) CalvoLio.Library.Api.Java.Api.Initialize();
-				initialized = true;
-			}
+			// Once a test run, as the program does once a start: each call appends the default parameters again.
+			CalvoLio.Library.Api.Java.Api.Initialize();
 			Auth = NewAuth();
 			var result = new Authenticator(Auth).Login(State.Email, State.Password, null).Result;
 			Auth.Nickname = result.Access.User.Nickname;

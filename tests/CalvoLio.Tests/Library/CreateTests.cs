@@ -68,19 +68,12 @@ namespace CalvoLio.Tests.Library
 			Assert.Equal(new[] { "ann@example.com", "bob@example.org" }, fx.State.FindByUri(album.Uri).Grants);
 		}
 
-		[Theory]
-		[InlineData("my summer trip", "My-summer-trip")]
-		[InlineData("a.b,c! (d)", "Abc-d")]
-		[InlineData("été 2024", "Été-2024")]
-		[InlineData("x", "X")]
-		public void GenerateNiceName_rules(string title, string expected)
-		{
-			Assert.Equal(expected, AlbumApi.GenerateNiceName(title));
-		}
-
 		[Fact]
-		public void GenerateNiceName_cuts_at_60_characters()
+		public void GenerateNiceName_rules()
 		{
+			// Spaces become dashes, punctuation goes, letters of any script stay, the first is upper case.
+			Assert.Equal("Été-2024-ab-c", AlbumApi.GenerateNiceName("été 2024, a.b (c)!"));
+			Assert.Equal("X", AlbumApi.GenerateNiceName("x"));
 			Assert.Equal("A" + new string('b', 59), AlbumApi.GenerateNiceName("a" + new string('b', 80)));
 		}
 	}

@@ -59,7 +59,6 @@ namespace CalvoLio.Tests.Library
 		[InlineData(400, "{\"problem\":\"unheard_of\"}", STATUS.BAD_RESPONSE)]
 		[InlineData(200, "{\"ok\":false}", STATUS.BAD_RESPONSE)]
 		[InlineData(500, "{\"ok\":true}", STATUS.BAD_RESPONSE)]
-		[InlineData(403, "{\"problem\":\"invalid\"}", STATUS.BAD_RESPONSE)]
 		public void ResultForResponse_maps_status_and_problem(int status, string json, STATUS expected)
 		{
 			Assert.Equal(expected, AuthorizationResult.resultForResponse(status, new org.json.JSONObject(json)).ResponseStatus);

@@ -102,11 +102,19 @@ namespace CalvoLio.Tests.Library
 		}
 
 		[Fact]
-		public void Missing_file_is_reported_before_any_request()
+		public void Local_checks_refuse_before_any_request()
 		{
-			var r = Upload(new SmugUpload { AlbumUri = "/api/v2/album/none", Path = Path.Combine(dir, "missing.jpg") });
+			var album = fx.Album("Local Checks");
+			var limits = new SmugUploadLimits { ImageMaxSize = 100, RawMaxSize = 200, VideoMaxSize = 300, AcceptedRawFileTypes = "*.cr2;" };
+			string Refusal(string name, int size) => Upload(NewUpload(album, name, size), limits: limits).error;
 
-			Assert.Equal((false, ImageApi.MISSING_FILE), (r.ok, r.error));
+			Assert.Equal(ImageApi.MISSING_FILE, Upload(new SmugUpload { AlbumUri = fx.State.UriOf(album), Path = Path.Combine(dir, "missing.jpg") }).error);
+			Assert.Equal(ImageApi.FILE_TOO_LARGE, Refusal("clip.mp4", 301));
+			Assert.Equal(ImageApi.PHOTO_TOO_LARGE, Refusal("photo.jpg", 101));
+			Assert.Equal(ImageApi.PHOTO_TOO_LARGE, Refusal("raw.cr2", 201));
+			Assert.Empty(album.Images);
+			Assert.Null(Refusal("raw.cr2", 150)); // a RAW over the photo limit but within its own goes on
+			Assert.Single(album.Images);
 		}
 
 		[Fact]
@@ -123,6 +131,11 @@ namespace CalvoLio.Tests.Library
 			Assert.Equal(ServerState.ImageUri(album.Images.Single()), imageUri);
 			Assert.False(ImageApi.CheckForDuplicate(fx.Auth, "/api/v2/node/" + other.NodeId, md5, "dup.jpg", 5000, null, out imageUri));
 			Assert.Null(imageUri);
+
+			// Account-wide, a match counts only while its gallery exists.
+			Assert.True(ImageApi.CheckForDuplicate(fx.Auth, null, md5, "dup.jpg", 5000, null, out _));
+			fx.Remove(album);
+			Assert.False(ImageApi.CheckForDuplicate(fx.Auth, null, md5, "dup.jpg", 5000, null, out _));
 		}
 
 		[Fact]
