@@ -79,6 +79,8 @@ namespace CalvoLio
                 db.Database.Migrate();
             }
             Snowplow.AppStart(AppUtils.GetInstallType());
+            // Once, before any API request is built: the library's logger and default parameters.
+            CalvoLio.Library.Api.Java.Api.Initialize();
 
             _window = new MainWindow();
             MainWindow = _window;
