@@ -12,7 +12,6 @@ namespace java.util.logging
 	{
 		private readonly Level level;
 		private readonly string message;
-		public LogRecord(Level level, string message) { this.level = level; this.message = message; }
 		public Level getLevel() => level;
 		public string getMessage() => message;
 	}

@@ -89,7 +89,6 @@ namespace org.json
 
 		public string toString() => obj.ToString(Formatting.None);
 		public string toString(int indentFactor) => obj.ToString(indentFactor > 0 ? Formatting.Indented : Formatting.None);
-		public override string ToString() => toString();
 
 		internal static string Text(JToken t) => t.Type switch
 		{
@@ -116,6 +115,5 @@ namespace org.json
 		public int length() => Array.Count;
 		public JSONObject getJSONObject(int index) =>
 			index >= 0 && index < Array.Count && Array[index] is JObject o ? new JSONObject(o) : throw new JSONException("JSONArray[" + index + "] is not a JSONObject.");
-		public override string ToString() => Array.ToString(Formatting.None);
 	}
 }

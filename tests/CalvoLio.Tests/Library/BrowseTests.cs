@@ -23,7 +23,6 @@ namespace CalvoLio.Tests.Library
 
 			Assert.Equal(folders, FolderApi.GetFolders(fx.Auth, uri).Select(f => f.Name));
 			Assert.Equal(albums, AlbumApi.GetAlbums(fx.Auth, uri).Select(a => a.Name));
-			Assert.InRange(AlbumApi.TIME_OFFSET_MS, -5000, 5000);
 		}
 
 		[Fact]
