@@ -18,11 +18,11 @@ namespace CalvoLio.ApiServer
 	public class ServerOptions
 	{
 		public int Port = 8080;
-		public string Nickname = "jdoe", Email = "jdoe@example.com", Password = "secret", Otp, TemplatePrivacy = "Unlisted";
+		public string Nickname = "jdoe", Email = "jdoe@example.com", Password = "secret", Otp, TemplatePrivacy = "Unlisted", UpdateVersion, UpdateFile;
 		public long ImageMaxBytes = 50L << 20, RawMaxBytes = 100L << 20, VideoMaxBytes = 2L << 30, VideoMaxSeconds = 1200;
 
 		private const string Usage = "options: --port N --nickname X --email X --password X --otp X --template-privacy X"
-			+ " --image-max-bytes N --raw-max-bytes N --video-max-bytes N --video-max-seconds N";
+			+ " --image-max-bytes N --raw-max-bytes N --video-max-bytes N --video-max-seconds N --update-version X --update-file PATH";
 
 		public static ServerOptions Parse(string[] args)
 		{
@@ -42,6 +42,8 @@ namespace CalvoLio.ApiServer
 					case "--raw-max-bytes": o.RawMaxBytes = long.Parse(v); break;
 					case "--video-max-bytes": o.VideoMaxBytes = long.Parse(v); break;
 					case "--video-max-seconds": o.VideoMaxSeconds = long.Parse(v); break;
+					case "--update-version": o.UpdateVersion = v; break;
+					case "--update-file": o.UpdateFile = Path.GetFullPath(v); break;
 					default: throw new ArgumentException("Unknown option " + args[i] + "; " + Usage);
 				}
 			}
@@ -52,12 +54,14 @@ namespace CalvoLio.ApiServer
 	public class ApiServer : IDisposable
 	{
 		private readonly HttpListener listener = new HttpListener();
+		private readonly ServerOptions options;
 		public ServerState State { get; }
 		public string BaseUrl { get; }
 
 		private ApiServer(ServerOptions o, int port)
 		{
 			BaseUrl = "http://127.0.0.1:" + port;
+			options = o;
 			State = new ServerState(o) { BaseUrl = BaseUrl };
 			listener.Prefixes.Add(BaseUrl + "/");
 		}
@@ -151,6 +155,10 @@ namespace CalvoLio.ApiServer
 					a = Authorize(query.Concat(form).GroupBy(p => p.Key).ToDictionary(g => g.Key, g => g.Last().Value));
 				else if (path == "/services/oauth/1.0a/getAccessToken")
 					a = Signed(State.RequestTokens) ? AccessToken(oauth) : Error(401, "Unauthorized");
+				else if (path == "/services/desktop/uploader/windows/index.mg")
+					a = UpdateCheck();
+				else if (path == "/update/" + Path.GetFileName(options.UpdateFile ?? "") && options.UpdateVersion != null)
+					a = new Answer(200, "application/octet-stream", File.ReadAllBytes(options.UpdateFile));
 				else if (path.StartsWith("/download/"))
 					a = Download(path, req.Headers["X-Smug-APIKey"]);
 				else if (path == "/upload")
@@ -289,6 +297,19 @@ namespace CalvoLio.ApiServer
 			return new Answer(200, "application/octet-stream", img.Bytes);
 		}
 
+		/// <summary>The program's version check: the --update-version on offer, with a URL on this server and the MD5 of --update-file; no url without a version or file.</summary>
+		private Answer UpdateCheck()
+		{
+			var j = new JObject();
+			if (options.UpdateVersion != null) j["version"] = options.UpdateVersion;
+			if (options.UpdateVersion != null && options.UpdateFile != null)
+			{
+				j["url"] = BaseUrl + "/update/" + Uri.EscapeDataString(Path.GetFileName(options.UpdateFile));
+				j["md5"] = ServerState.Md5(File.ReadAllBytes(options.UpdateFile));
+			}
+			return Json(200, j);
+		}
+
 		// ---- /api/v2 ----
 
 		private Answer Api(string method, string path, Dictionary<string, string> q, JObject body)
@@ -356,7 +377,7 @@ namespace CalvoLio.ApiServer
 			return Ok(r);
 		}
 
-		/// <summary>POST !folders / !albums: Name required; UrlName clash renamed with AutoRename, else 409.</summary>
+		/// <summary>POST !folders / !albums: Name required; UrlName clash renamed with AutoRename, else 409; a Password node needs a password of its own or a Password parent.</summary>
 		private Answer Create(Node parent, bool album, JObject b)
 		{
 			string Field(string name) { var v = b.Value<string>(name); return string.IsNullOrEmpty(v) ? null : v; }
@@ -366,11 +387,17 @@ namespace CalvoLio.ApiServer
 			if (name == null || string.IsNullOrEmpty(urlName)) return Error(400, "Name and UrlName are required");
 			if (!new[] { "Public", "Unlisted", "Private" }.Contains(privacy) || !new[] { "None", "Password", "GrantAccess" }.Contains(security))
 				return Error(400, "Invalid Privacy or SecurityType");
-			if (security == "Password" && Field("Password") == null) return Error(400, "Password required");
+			string password = Field("Password"), hint = Field("PasswordHint");
+			if (security == "Password" && password == null)
+			{
+				// A Password node made without one inside a Password folder takes that folder's password and hint.
+				if (parent.SecurityType != "Password") return Error(400, "Password required");
+				(password, hint) = (parent.Password, parent.PasswordHint);
+			}
 			var node = State.Add(parent, album, name, urlName, string.Equals(Field("AutoRename"), "true", StringComparison.OrdinalIgnoreCase));
 			if (node == null) return Error(409, "Conflict");
 			node.Description = Field("Description"); node.Privacy = privacy; node.SecurityType = security;
-			if (security == "Password") { node.Password = Field("Password"); node.PasswordHint = Field("PasswordHint"); }
+			if (security == "Password") { node.Password = password; node.PasswordHint = hint; }
 			node.SortMethod = Field("SortMethod"); node.SortDirection = Field("SortDirection");
 			return Ok(Loc(State.UriOf(node), album ? "Album" : "Folder", State.NodeJson(node)), 201);
 		}

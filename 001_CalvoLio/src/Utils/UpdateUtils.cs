@@ -94,7 +94,9 @@ namespace CalvoLio.Utils {
 
           using (var wc = new WebClient()) {
             wc.Headers.Add("User-Agent", AppConstants.GetUserAgent());
-            response = wc.DownloadString(VERSIONCHECK_URL);
+            // The check follows CALVOLIO_API_BASE when it is set, keeping its path.
+            string apiBase = Environment.GetEnvironmentVariable("CALVOLIO_API_BASE");
+            response = wc.DownloadString(string.IsNullOrEmpty(apiBase) ? VERSIONCHECK_URL : apiBase.TrimEnd('/') + new Uri(VERSIONCHECK_URL).AbsolutePath);
           }
 
           if (response != null) {

@@ -27,6 +27,19 @@ namespace CalvoLio.Tests.Library
 		}
 
 		[Fact]
+		public void Password_gallery_without_a_password_inside_a_password_folder_inherits_it()
+		{
+			var folder = fx.Folder("Locked");
+			(folder.SecurityType, folder.Password, folder.PasswordHint) = ("Password", "pw", "hint");
+
+			AlbumApi.CreateAlbum(fx.Auth, folder.UrlPath, "Inside", null, null, "Public", "Password", null, null, null);
+
+			Assert.Equal("Password", AlbumApi.GetAlbums(fx.Auth, fx.State.UriOf(folder)).Single().SecurityType);
+			var node = folder.Children.Single();
+			Assert.Equal(("pw", "hint"), (node.Password, node.PasswordHint));
+		}
+
+		[Fact]
 		public void Folder_created_at_the_root_is_listed_at_the_root()
 		{
 			var created = FolderApi.CreateFolder(fx.Auth, "/", "New Root Folder", "", "", "Private", null, "pw", "hint", null, "Name", "Ascending");
