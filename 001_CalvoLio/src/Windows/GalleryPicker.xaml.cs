@@ -28,7 +28,10 @@ namespace CalvoLio.Windows
         private GalleryPickerViewModel _selected;
         private GalleryPickerViewModel _list;
         private string _selectAfterLoad;
-        private SmugFolder _selectFolderAfterLoad;
+        // PickerSelection is the path selected in the tree while the picker is open, so reloads keep
+        // the selection; the chosen path is put back when the picker closes without a choice.
+        private readonly string _chosenPath = AppSettings.GetInstance().PickerSelection;
+        private string _restoringPath = AppSettings.GetInstance().PickerSelection;
 
         public bool NeedsGallery { get; set; } = true;
         public SmugNode SelectedNode { get; private set; }
@@ -53,16 +56,14 @@ namespace CalvoLio.Windows
         private SmugNode TreeNode => _selected?.Node;
 
         /// <summary>
-        /// The folder was made under the folder selected in the tree; that folder's children are
-        /// loaded again and the new one is selected once it is there. A node that is expanded and
-        /// selected loads twice, and each load selects the node again, so the wait lasts until
-        /// the user chooses another node.
+        /// The folder was made under the folder selected in the tree; with its path in
+        /// PickerSelection, the reload of that folder's children selects it.
         /// </summary>
         public void RefreshAndSelectNewFolder(SmugFolder folder)
         {
             if (_selected != null)
             {
-                _selectFolderAfterLoad = folder;
+                AppSettings.GetInstance().PickerSelection = GetPath(_selected) + "|" + folder.Uri;
                 _root.HandleRefresh(_selected.Node.Uri);
             }
         }
@@ -85,6 +86,8 @@ namespace CalvoLio.Windows
 
         private void LoadList(SmugNode node)
         {
+            // A reload keeps the gallery selected in the list.
+            _selectAfterLoad ??= (GalleryList.SelectedItem as GalleryPickerViewModel)?.Node?.Uri;
             _list = new GalleryPickerViewModel(GalleryList, null, node);
             _list.ListPopulatedEventHandler += List_Populated;
             GalleryList.ItemsSource = _list.Children;
@@ -118,9 +121,12 @@ namespace CalvoLio.Windows
             {
                 return;
             }
-            if (_selectFolderAfterLoad != null && model.Node.Uri != _selectFolderAfterLoad.Uri && model.Node.Uri != _selectFolderAfterLoad.ParentUri)
+            // While the tree opens the remembered path, the folders above it are selected on the way down.
+            string path = GetPath(model);
+            if (_restoringPath == null || !_restoringPath.StartsWith(path + "|"))
             {
-                _selectFolderAfterLoad = null;
+                _restoringPath = null;
+                AppSettings.GetInstance().PickerSelection = path;
             }
             if (_selected != null)
             {
@@ -135,7 +141,7 @@ namespace CalvoLio.Windows
         /// <summary>
         /// RefreshController hands its change notices to the tree's view models. HandleRefresh on
         /// the selected folder raises Bitmap, which the tree does not show, so the list follows it
-        /// here; Icon is raised again when the folder's children have been loaded.
+        /// here.
         /// </summary>
         private void Selected_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -143,10 +149,6 @@ namespace CalvoLio.Windows
             if (e.PropertyName == nameof(GalleryPickerViewModel.Bitmap))
             {
                 LoadList(model.Node);
-            }
-            else if (e.PropertyName == nameof(GalleryPickerViewModel.Icon) && _selectFolderAfterLoad != null)
-            {
-                model.Select(_selectFolderAfterLoad);
             }
         }
 
@@ -182,7 +184,7 @@ namespace CalvoLio.Windows
             }
             SelectedNode = TreeNode;
             SelectedAlbum = (GalleryList.SelectedItem as GalleryPickerViewModel)?.Node as SmugAlbum;
-            // Kept only for the choice: the view models read it while they load the tree.
+            // The chosen path is what the next opening starts from.
             AppSettings.GetInstance().PickerSelection = GetPath(_selected);
             AppSettings.GetInstance().Save();
             DialogResult = true;
@@ -246,6 +248,7 @@ namespace CalvoLio.Windows
         {
             if (DialogResult != true)
             {
+                AppSettings.GetInstance().PickerSelection = _chosenPath;
                 Snowplow.UploadPickerClosed();
             }
         }
