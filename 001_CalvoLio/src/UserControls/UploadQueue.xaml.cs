@@ -21,8 +21,9 @@ namespace CalvoLio.UserControls
     using Snowplow = CalvoLio.Utils.Snowplow;
 
     /// <summary>
-    /// The upload queue: totals and one row per gallery from UploadController.Progress, failed and
-    /// duplicate uploads from the database, and the commands that act on them.
+    /// The upload queue: totals and one row per gallery from UploadController.Progress and the
+    /// successful uploads stored until Clear, failed and duplicate uploads from the database, and
+    /// the commands that act on them.
     /// </summary>
     public partial class UploadQueue : UserControl, ILogout
     {
@@ -32,6 +33,7 @@ namespace CalvoLio.UserControls
         private readonly Dictionary<string, SmugAlbum> _albums = new Dictionary<string, SmugAlbum>();
         private volatile bool _refreshPending;
         private volatile bool _countsStale = true;
+        private Dictionary<string, List<int>> _stored = new Dictionary<string, List<int>>();
 
         public UploadQueue()
         {
@@ -265,6 +267,17 @@ namespace CalvoLio.UserControls
         private void RefreshQueue()
         {
             _refreshPending = false;
+            bool countsStale = _countsStale;
+            _countsStale = false;
+            if (countsStale)
+            {
+                // The controller's tally resets when the queue drains; finished uploads stay
+                // SUCCESSFUL in the database until Clear archives them.
+                using (DatabaseContext db = new DatabaseContext())
+                {
+                    _stored = db.GetSuccessfulUploads().GroupBy(u => u.AlbumUri).ToDictionary(g => g.Key, g => g.Select(u => u.ID).ToList());
+                }
+            }
             UploadController controller = UploadController.GetInstance();
             UploadProgress progress = controller.Progress;
             int total, done;
@@ -276,18 +289,22 @@ namespace CalvoLio.UserControls
                 done = progress.CompletedUploads;
                 totalBytes = progress.TotalBytes;
                 doneBytes = progress.CompletedBytes;
-                foreach (KeyValuePair<string, UploadProgress> album in progress.AlbumProgress.Where(a => a.Value.TotalUploads > 0))
+                foreach (string uri in progress.AlbumProgress.Where(a => a.Value.TotalUploads > 0).Select(a => a.Key).Union(_stored.Keys))
                 {
+                    progress.AlbumProgress.TryGetValue(uri, out UploadProgress album);
+                    // Stored uploads the controller no longer tracks count as uploaded.
+                    int stored = _stored.TryGetValue(uri, out List<int> ids) ? ids.Count(id => album == null || !album.TrackedUploads.ContainsKey(id)) : 0;
+                    int albumDone = (album?.CompletedUploads ?? 0) + stored, albumTotal = (album?.TotalUploads ?? 0) + stored;
                     rows.Add(new GalleryRow
                     {
-                        Uri = album.Key,
-                        Status = string.Format(Properties.Resources.queue_album_uploaded, album.Value.CompletedUploads, album.Value.TotalUploads),
-                        Value = album.Value.TotalBytes > 0 ? (double)album.Value.CompletedBytes / album.Value.TotalBytes : 0
+                        Uri = uri,
+                        Status = string.Format(Properties.Resources.queue_album_uploaded, albumDone, albumTotal),
+                        Value = album?.TotalBytes > 0 ? (double)album.CompletedBytes / album.TotalBytes : albumDone == albumTotal ? 1 : 0
                     });
                 }
             }
 
-            if (total == 0)
+            if (total == 0 && rows.Count == 0)
             {
                 StatusText.Text = "";
             }
@@ -299,7 +316,7 @@ namespace CalvoLio.UserControls
             {
                 StatusText.Text = Properties.Resources.queue_completed;
             }
-            TotalProgress.Value = totalBytes > 0 ? (double)doneBytes / totalBytes : 0;
+            TotalProgress.Value = totalBytes > 0 ? (double)doneBytes / totalBytes : rows.Count > 0 ? 1 : 0;
             PauseButton.Content = controller.Paused ? Properties.Resources.queue_resume_albums : Properties.Resources.queue_pause_albums;
 
             // Rows are updated in place, so their buttons stay usable while bytes move.
@@ -323,9 +340,8 @@ namespace CalvoLio.UserControls
             }
             DragDropText.Visibility = _galleries.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
 
-            if (_countsStale)
+            if (countsStale)
             {
-                _countsStale = false;
                 int failed, duplicates;
                 using (DatabaseContext db = new DatabaseContext())
                 {
@@ -469,7 +485,7 @@ namespace CalvoLio.UserControls
             RemoveUploads(db => db.GetDuplicateUploads());
         }
 
-        private static int ForceUploads(Func<DatabaseContext, List<SmugUpload>> select)
+        private int ForceUploads(Func<DatabaseContext, List<SmugUpload>> select)
         {
             List<SmugUpload> uploads;
             using (DatabaseContext db = new DatabaseContext())
@@ -480,6 +496,8 @@ namespace CalvoLio.UserControls
             {
                 UploadController.GetInstance().ForceUpload(upload);
             }
+            // ForceUpload reports byte progress only; the failed and duplicate panels change now.
+            OnProgressChanged(this, EventArgs.Empty);
             return uploads.Count;
         }
 

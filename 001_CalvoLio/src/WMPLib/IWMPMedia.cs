@@ -13,6 +13,9 @@ namespace WMPLib
     [TypeIdentifier]
     public interface IWMPMedia
     {
+        // The nine methods before duration (isIdentical to getMarkerName): duration is the tenth slot.
+        void _VtblGap1_9();
+
         [DispId(757)]
         double duration
         {
