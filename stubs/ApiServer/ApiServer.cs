@@ -157,7 +157,7 @@ namespace CalvoLio.ApiServer
 					a = Signed(State.RequestTokens) ? AccessToken(oauth) : Error(401, "Unauthorized");
 				else if (path == "/services/desktop/uploader/windows/index.mg")
 					a = UpdateCheck();
-				else if (path == "/update/" + Path.GetFileName(options.UpdateFile ?? "") && options.UpdateVersion != null)
+				else if (options.UpdateVersion != null && options.UpdateFile != null && path == "/update/" + Path.GetFileName(options.UpdateFile))
 					a = new Answer(200, "application/octet-stream", File.ReadAllBytes(options.UpdateFile));
 				else if (path.StartsWith("/download/"))
 					a = Download(path, req.Headers["X-Smug-APIKey"]);
