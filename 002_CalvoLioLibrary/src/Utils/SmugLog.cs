@@ -5,13 +5,12 @@ using MetroLog.Targets;
 namespace CalvoLio.Library.Utils
 {
     /// <summary>
-    /// Thin wrapper over MetroLog. Every instance writes through one static Logger, so the newest
-    /// instance's logger is the one all instances use.
+    /// Thin wrapper over MetroLog. Each instance writes through its own named Logger.
     /// </summary>
     public class SmugLog
     {
         public enum LOG_TARGET { CONSOLE, FILE, NONE };
-        static MetroLog.ILogger Logger { get; set; }
+        MetroLog.ILogger Logger { get; set; }
         static bool Initialized { get; set; }
 
         static SmugLog? _smugLog;
@@ -97,8 +96,6 @@ namespace CalvoLio.Library.Utils
         /// <param name="logger"></param>
         private SmugLog(MetroLog.ILogger logger)
         {
-            // This assigns the static Logger, so creating any SmugLog redirects output for every
-            // existing instance.
             Logger = logger;
         }
 

@@ -1,5 +1,9 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using CalvoLio.Library.Api;
 using CalvoLio.Library.Api.Java;
 using Xunit;
@@ -69,6 +73,39 @@ namespace CalvoLio.Tests.Library
 			stranger.Secret = "unknown";
 			Assert.Equal(401, Assert.Throws<ApiException>(() => AlbumApi.GetAlbums(stranger, fx.State.UriOf(fx.State.Root))).HTTP_CODE);
 			Assert.Equal(401, Assert.Throws<ApiException>(() => FolderApi.Exists(stranger, fx.State.UriOf(fx.State.Root))).HTTP_CODE);
+		}
+
+		[Fact]
+		public void A_page_request_that_fails_raises_its_own_ApiException()
+		{
+			// A server that counts one child (the count=1 request) and answers every page with 503.
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string baseUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			using var listener = new HttpListener();
+			listener.Prefixes.Add(baseUrl + "/");
+			listener.Start();
+			Task.Run(async () =>
+			{
+				while (true)
+				{
+					var ctx = await listener.GetContextAsync();
+					ctx.Response.StatusCode = ctx.Request.QueryString["count"] == "1" ? 200 : 503;
+					ctx.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"Response\":{\"Pages\":{\"Total\":1}}}"));
+					ctx.Response.Close();
+				}
+			});
+			Environment.SetEnvironmentVariable("CALVOLIO_API_BASE", baseUrl);
+			try
+			{
+				Assert.Equal(503, Assert.Throws<ApiException>(() => FolderApi.GetFolders(fx.Auth, "/api/v2/folder/user/jdoe")).HTTP_CODE);
+				Assert.Equal(503, Assert.Throws<ApiException>(() => ImageApi.GetImages(fx.Auth, "/api/v2/album/x")).HTTP_CODE);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("CALVOLIO_API_BASE", fx.Server.BaseUrl);
+			}
 		}
 	}
 }

@@ -161,7 +161,7 @@ namespace CalvoLio.Library.Api.Java
 				if (exc is AggregateException)
 					exc = ((AggregateException)exc).InnerException;
 				if (exc is ApiException)
-					throw;
+					throw exc;
 				// Any failure that is not an ApiException is replaced by a plain ApiException.
 				throw new ApiException();
 			}

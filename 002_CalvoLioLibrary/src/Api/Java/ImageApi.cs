@@ -169,7 +169,7 @@ namespace CalvoLio.Library.Api.Java
                 }
                 if (exception is ApiException)
                 {
-                    throw;
+                    throw exception;
                 }
                 throw new ApiException();
             }
@@ -204,13 +204,19 @@ namespace CalvoLio.Library.Api.Java
                     int count;
                     byte[] buf = new byte[8 * 1024];
 
-                    while ((count = input.read(buf)) != -1)
+                    try
                     {
-                        output.Write(buf, 0, count);
+                        while ((count = input.read(buf)) != -1)
+                        {
+                            output.Write(buf, 0, count);
+                        }
+                    }
+                    finally
+                    {
+                        input.close();
                     }
                     // The returned stream is positioned at its end after the writes, so a reader
                     // has to rewind it first.
-                    input.close();
                     return output;
                 }
                 Logger.LogError("Download failed with " + response.getStatus() + " for " + url);

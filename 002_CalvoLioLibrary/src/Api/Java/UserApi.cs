@@ -238,11 +238,11 @@ namespace CalvoLio.Library.Api.Java
                 if (userProfile != null && userProfile.has(SmugAttribute.ENDPOINT_USERPROFILE))
                 {
                     org.json.JSONObject userProfileObject = (org.json.JSONObject)userProfile.optJSONObject(SmugAttribute.ENDPOINT_USERPROFILE); 
-                    if (userProfileObject != null && userProfileObject.has(SmugAttribute.URIS))
+                    if (userProfileObject != null)
                     { 
                         // optString returns "" for a missing key, so a missing display name goes
                         // to the fallback branch, not to a null check.
-                        string displayName = userProfileObject.optJSONObject(SmugAttribute.URIS).optString(SmugAttribute.DISPLAYNAME);
+                        string displayName = userProfileObject.optString(SmugAttribute.DISPLAYNAME);
                         if (displayName.Length > 0) {
                             userInstance.Name = TextUtils.NormalizeApiText(displayName);
                         } else {
