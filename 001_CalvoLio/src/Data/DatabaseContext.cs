@@ -167,13 +167,13 @@ namespace CalvoLio.Data
                 Folders.AddRange(folders);
                 SaveChanges();
             }
-            catch (DbUpdateException ex)
+            catch (DbUpdateException ex) when ((ex.InnerException as SqliteException)?.SqliteErrorCode == 19)
             {
+                // SQLite result code 19 is SQLITE_CONSTRAINT. Other database errors, and failures
+                // that have no SqliteException inside, go up to the caller.
                 if (ex.InnerException is SqliteException)
                 {
                     SqliteException sex = (SqliteException) ex.InnerException;
-                    // SQLite result code 19 is SQLITE_CONSTRAINT. Other database errors fall
-                    // through silently, and so do failures that have no SqliteException inside.
                     if (sex.SqliteErrorCode == 19) // Unique constraint exception while adding
                     {
                         SmugLog.GetLogger().LogError("Unique constraint failed while adding folders, reconciling...", sex);
@@ -261,7 +261,7 @@ namespace CalvoLio.Data
                 Albums.AddRange(albums);
                 SaveChanges();
             }
-            catch (DbUpdateException ex)
+            catch (DbUpdateException ex) when ((ex.InnerException as SqliteException)?.SqliteErrorCode == 19)
             {
                 if (ex.InnerException is SqliteException)
                 {

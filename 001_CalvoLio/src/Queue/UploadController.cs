@@ -562,7 +562,6 @@ namespace CalvoLio.Queue
                 {
                     _progress.DuplicateUploads--;
                     _progress.TotalBytes += upload.Size;
-                    _progress.TotalUploads++;
                 }
                 else
                 {
@@ -585,7 +584,6 @@ namespace CalvoLio.Queue
                     {
                         albumProgress.DuplicateUploads--;
                         albumProgress.TotalBytes += upload.Size;
-                        albumProgress.TotalUploads++;
                     }
                     else
                     {
@@ -608,7 +606,6 @@ namespace CalvoLio.Queue
                     {
                         jobProgress.DuplicateUploads--;
                         jobProgress.TotalBytes += upload.Size;
-                        jobProgress.TotalUploads++;
                     }
                     else
                     {
@@ -749,8 +746,7 @@ namespace CalvoLio.Queue
         {
             lock (this)
             {
-                UploadToWorkItemDictionary.Remove(upload.ID);
-                UploadDictionary.Remove(upload.ID);
+                RemoveWorkItem(upload);
 
                 if (UploadToWorkItemDictionary.Count == 0)
                 {
@@ -849,6 +845,7 @@ namespace CalvoLio.Queue
                     // clear all remaining job lookup data
                     UploadToWorkItemDictionary.Clear();
                     UploadDictionary.Clear();
+                    AlbumToUploadsDictionary.Clear();
                 }
             }
         }

@@ -95,8 +95,8 @@ namespace CalvoLio.Queue
 
         public void UntrackUpload(SmugUpload upload)
         {
-            // Only TotalUploads is decreased here. The other totals are subtracted only when a
-            // JobProgress entry exists for the ID, which is never removed here.
+            // The other totals come from the ID's JobProgress entry, which is never removed here;
+            // without one, the upload's own size and status say what it added.
             TotalUploads--;
             UploadProgress jobProgress;
             JobProgress.TryGetValue(upload.ID, out jobProgress);
@@ -107,6 +107,21 @@ namespace CalvoLio.Queue
                 FailedUploads -= jobProgress.FailedUploads;
                 DuplicateUploads -= jobProgress.DuplicateUploads;
                 TotalBytes -= jobProgress.TotalBytes;
+            }
+            else
+            {
+                // A duplicate's size already left TotalBytes when it was found.
+                if (upload.Status != SmugUpload.STATUS.DUPLICATE)
+                    TotalBytes -= upload.Size;
+                if (upload.Status == SmugUpload.STATUS.SUCCESSFUL)
+                {
+                    CompletedUploads--;
+                    CompletedBytes -= upload.Size;
+                }
+                else if (upload.Status == SmugUpload.STATUS.FAILED)
+                    FailedUploads--;
+                else if (upload.Status == SmugUpload.STATUS.DUPLICATE)
+                    DuplicateUploads--;
             }
             TrackedUploads.Remove(upload.ID);
         }

@@ -38,8 +38,7 @@ namespace CalvoLio.UserControls {
                     if (_parentNode.Privacy == "Public" || _parentNode is SmugUser) {
                         VisibilityValues.SelectedIndex = 0;
                     } else if (_parentNode.Privacy == "Unlisted") {
-                        // An Unlisted parent still selects index 0, Public.
-                        VisibilityValues.SelectedIndex = 0;
+                        VisibilityValues.SelectedIndex = 1;
                     } else {
                         VisibilityValues.SelectedIndex = 2;
                     }

@@ -102,7 +102,8 @@ namespace CalvoLio.Utils
 
         public void Dispose()
         {
-            // Dispose and clean-up the tracker
+            // Events still queued are tracked first, then the tracker is disposed and cleaned up
+            _eventThreadPool.WaitForIdle();
             _tracker.Stop();
             _tracker = null;
 

@@ -57,7 +57,8 @@ namespace CalvoLio.Utils
             string supportedImage = Constants.GetSupportedPhotos(uploadLimits) + Constants.GetSupportedRAWs(uploadLimits) + Constants.GetSupportedSidecars(uploadLimits);
             string supportedVideo = Constants.GetSupportedVideos(uploadLimits);
             
-            if (!supportedImage.Contains(extension) && !supportedVideo.Contains(extension))
+            // Lists hold "*.ext;" entries, so only a whole extension matches.
+            if (!supportedImage.Contains("*" + extension + ";") && !supportedVideo.Contains("*" + extension + ";"))
                 return false;
 
             return true;
@@ -112,7 +113,7 @@ namespace CalvoLio.Utils
                 return false;
 
             string extension = fileInfo.Extension.ToLowerInvariant();
-            if (Constants.GetAdditionalTypes(uploadLimits).Contains(extension))
+            if (Constants.GetAdditionalTypes(uploadLimits).Contains("*" + extension + ";"))
                 return true;
             return false;
         }
@@ -171,11 +172,11 @@ namespace CalvoLio.Utils
                 List<String> autoUploadLocations = AppSettings.GetInstance().AutoUploadRAWDisabledLocations;
                 if (autoUploadLocations != null)
                 {
-                    // Any scanned path starting with one of these locations, including all of its
-                    // subdirectories, has RAW auto-upload turned off.
+                    // One of these locations and all of its subdirectories have RAW auto-upload
+                    // turned off; a sibling that only shares the name's start does not.
                     foreach(String auDirectory in autoUploadLocations)
                     {
-                        if(filename.StartsWith(auDirectory))
+                        if(filename.Equals(auDirectory) || filename.StartsWith(auDirectory.TrimEnd('\\') + "\\"))
                         {
                             allowsAutoUploadRaw = false;
                             break;

@@ -110,7 +110,7 @@ namespace CalvoLio.Windows
 
 								// Only expand and select the previously selected album.
 								// We don't want load them all to appear expanded and selected in the old model.
-								if (!ShowFoldersAndAlbums && settings.PickerSelection.Contains(model.Node.Uri))
+								if (!ShowFoldersAndAlbums && Array.IndexOf(settings.PickerSelection.Split('|'), model.Node.Uri) >= 0)
 								{
 									model.IsExpanded = true;
 									if (_lastExpansion == model.Node.Uri)
@@ -140,19 +140,20 @@ namespace CalvoLio.Windows
 				}
 				catch (Exception e)
 				{
-					if (!ERROR_DISPLAYED)
+					ApiUtils.Action action;
+					string message = ApiUtils.GetErrorMessageForException(e, out action);
+					// With no connection, the network message replaces the one derived from
+					// the exception.
+					if (!NetworkUtils.HasInternetConnection())
 					{
-						ApiUtils.Action action;
-						string message = ApiUtils.GetErrorMessageForException(e, out action);
-						// With no connection, the network message replaces the one derived from
-						// the exception.
-						if (!NetworkUtils.HasInternetConnection())
+						message = Resources.error_nonetwork;
+					}
+					View.Dispatcher.BeginInvoke(
+						DispatcherPriority.Normal,
+						new ThreadStart(delegate
 						{
-							message = Resources.error_nonetwork;
-						}
-						View.Dispatcher.BeginInvoke(
-							DispatcherPriority.Normal,
-							new ThreadStart(delegate
+							// Read and set on the UI thread, so one error box shows at a time.
+							if (!ERROR_DISPLAYED)
 							{
 								ERROR_DISPLAYED = true;
 								CenteredMessageBox.Show(Window.GetWindow(View), message, Resources.app_name, MessageBoxButton.OK);
@@ -161,10 +162,10 @@ namespace CalvoLio.Windows
 								{
 									action();
 								}
-								waitCursor.Dispose();
 							}
-						));
-					}
+							waitCursor.Dispose();
+						}
+					));
 				}
 			});
 		}

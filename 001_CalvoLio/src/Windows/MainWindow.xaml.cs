@@ -429,10 +429,10 @@ namespace CalvoLio.Windows
                     // _closingToUpdate is read only by Menu_Exit, where it skips the
                     // still-uploading prompt.
                     _closingToUpdate = true;
-                    // Close runs the Closing handler, which saves the window bounds. Because
-                    // _closingForUser stays false, the window is hidden to the tray rather than
-                    // closed. The installer is started afterwards.
-                    Application.Current.MainWindow.Close();
+                    // Menu_Exit shuts the program down, so the installer can replace its files;
+                    // the Closing handler still saves the window bounds. The installer is
+                    // started afterwards.
+                    Menu_Exit(this, EventArgs.Empty);
 
                     try
                     {

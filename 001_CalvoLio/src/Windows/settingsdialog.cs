@@ -35,7 +35,8 @@ namespace CalvoLio.Windows
 		public ObservableCollectionEx<FolderRow> MonitoredFolders { get; } = new ObservableCollectionEx<FolderRow>();
 		/// <summary>
 		/// This is the source list. MonitoredFolders rows are rebuilt from it on every change, so
-		/// edits to the rows themselves are lost except UploadRAW, which is read back on OK.
+		/// edits to the rows themselves are lost except UploadRAW, which carries over and is read
+		/// back on OK.
 		/// </summary>
 		public List<string> MonitoredFolderPaths = new List<string>();
 
@@ -262,7 +263,7 @@ namespace CalvoLio.Windows
 								foreach (string exPath in MonitoredFolderPaths)
 								{
 									// Does this look like a child folder?
-									if (exPath.StartsWith(path) && !exPath.Equals(path))
+									if (exPath.StartsWith(path.TrimEnd('\\') + "\\") && !exPath.Equals(path))
 									{
 										CenteredMessageBox
 											.Show(this, String.Format(Properties.Resources.autoupload_redundant_parent, GetFolderName(path), GetFolderName(exPath)), 
@@ -273,7 +274,7 @@ namespace CalvoLio.Windows
 										Snowplow.AddParentLocation();
 									}
 									// Does this look like a parent folder?
-									else if (path.StartsWith(exPath) && !path.Equals(exPath))
+									else if (path.StartsWith(exPath.TrimEnd('\\') + "\\") && !path.Equals(exPath))
 									{
 										CenteredMessageBox
 											.Show(this, String.Format(Properties.Resources.autoupload_redundant_child, GetFolderName(path), GetFolderName(exPath)), 
@@ -376,9 +377,14 @@ namespace CalvoLio.Windows
 
 		public void RebuildMonitoredFolderRows()
 		{
+			// Rows already shown keep their RAW choice, which is saved only on OK.
+			Dictionary<string, bool> rawSupport = GetLocationRAWSupport();
+			foreach (FolderRow row in MonitoredFolders)
+			{
+				rawSupport[row.Path] = row.UploadRAW;
+			}
 			MonitoredFolders.Clear();
 
-			Dictionary<string, bool> rawSupport = GetLocationRAWSupport();
 			List<string> folderDepthErrors = AppSettings.GetInstance().FolderDepthErrorLocations;
 
 			foreach (string path in MonitoredFolderPaths)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CalvoLio.Data;
 using CalvoLio.Library.Data;
+using Microsoft.EntityFrameworkCore;
 using Xunit;
 
 namespace CalvoLio.Tests.App
@@ -96,6 +97,18 @@ namespace CalvoLio.Tests.App
                 Assert.Equal(new[] { "/p/dupe.jpg", "/p/failed.jpg", "/p/queued.jpg" }, db.GetUploads().Select(u => u.Path).OrderBy(p => p));
                 Assert.Single(db.GetCompletedAutoUpload("/p/ok.jpg"));
                 Assert.Empty(db.GetCompletedAutoUpload("/p/failed.jpg"));
+            }
+        }
+
+        [Fact]
+        public void AddingFoldersOrAlbumsFailsForErrorsOtherThanADuplicate()
+        {
+            using (var db = AppStorage.NewDatabase())
+            {
+                db.Database.ExecuteSqlRaw("DROP TABLE Folders");
+                db.Database.ExecuteSqlRaw("DROP TABLE Albums");
+                Assert.Throws<DbUpdateException>(() => db.AddFolders(new List<SmugFolder> { new SmugFolder { Uri = "/folder/f", Name = "F" } }));
+                Assert.Throws<DbUpdateException>(() => db.AddAlbums(new List<SmugAlbum> { new SmugAlbum { Uri = "/album/a", Name = "A" } }));
             }
         }
 

@@ -44,5 +44,22 @@ namespace CalvoLio.Tests.App
             Assert.Equal((0, 0, 0L, 0L), (progress.TotalUploads, progress.CompletedUploads, progress.CompletedBytes, progress.TotalBytes));
             Assert.Empty(progress.TrackedUploads);
         }
+
+        [Fact]
+        public void UntrackWithoutAJobEntryTakesOffTheUploadsOwnSizeAndStatus()
+        {
+            var progress = new UploadProgress();
+            var ok = new SmugUpload { ID = 1, Size = 100, Status = SmugUpload.STATUS.SUCCESSFUL };
+            var failed = new SmugUpload { ID = 2, Size = 200, Status = SmugUpload.STATUS.FAILED };
+            progress.TrackUpload(ok);
+            progress.TrackUpload(failed);
+            progress.CompletedUploads = 1;
+            progress.CompletedBytes = 100;
+            progress.FailedUploads = 1;
+
+            progress.ResetCompleted();
+            progress.ResetFailed();
+            Assert.Equal((0, 0, 0, 0L, 0L), (progress.TotalUploads, progress.CompletedUploads, progress.FailedUploads, progress.CompletedBytes, progress.TotalBytes));
+        }
     }
 }

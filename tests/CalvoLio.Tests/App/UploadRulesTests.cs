@@ -57,6 +57,10 @@ namespace CalvoLio.Tests.App
             Assert.False(UploadUtils.IsValidFileType(File(".hidden.jpg")));
             Assert.False(UploadUtils.IsValidFileType(File("c.txt")));
             Assert.False(UploadUtils.IsSkippedRaw(File("c.txt")));
+            // Only a whole extension from the lists counts.
+            Assert.False(UploadUtils.IsValidFileType(File("noextension")));
+            Assert.False(UploadUtils.IsSkippedRaw(File("noextension")));
+            Assert.False(UploadUtils.IsValidFileType(File("e.jp")));
             Assert.False(UploadUtils.IsValidFileType(File("d.cr2")));
             Assert.True(UploadUtils.IsSkippedRaw(File("d.cr2")));
 
