@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CalvoLio.Tests.Library
 {
-	/// <summary>Issue 3: listing folders and galleries, and node existence, against the stand-in.</summary>
+	/// <summary>Listing folders and galleries, and node existence, against the stand-in.</summary>
 	[Collection("Api")]
 	public class BrowseTests
 	{

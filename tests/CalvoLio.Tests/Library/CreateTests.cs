@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CalvoLio.Tests.Library
 {
-	/// <summary>Issue 4: creating folders and galleries against the stand-in, and GenerateNiceName.</summary>
+	/// <summary>Creating folders and galleries against the stand-in, and GenerateNiceName.</summary>
 	[Collection("Api")]
 	public class CreateTests
 	{

@@ -5,7 +5,7 @@ using STATUS = CalvoLio.Library.Api.Java.AuthorizationResult.STATUS;
 
 namespace CalvoLio.Tests.Library
 {
-	/// <summary>Issue 2: sign-in through Authenticator against the stand-in, and the rules of resultForResponse.</summary>
+	/// <summary>Sign-in through Authenticator against the stand-in, and the rules of resultForResponse.</summary>
 	[Collection("Api")]
 	public class LoginTests
 	{

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace CalvoLio.Tests.Library
 {
-	/// <summary>Issue 5: uploads, duplicate and file name checks and upload limits against the stand-in.</summary>
+	/// <summary>Uploads, duplicate and file name checks and upload limits against the stand-in.</summary>
 	[Collection("Api")]
 	public class UploadTests : IDisposable
 	{
