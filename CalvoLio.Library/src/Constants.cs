@@ -27,7 +27,7 @@ namespace CalvoLio.Library
 
         public const bool INSIDE = false;
         public const string SANDBOX_API_BASE_URI = null;
-        public const string SANDBBOX_API_SECURE_BASE_URI = null;
+        public const string SANDBOX_API_SECURE_BASE_URI = null;
 
 
         public const long KB = 1024;

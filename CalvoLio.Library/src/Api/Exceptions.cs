@@ -15,7 +15,7 @@ namespace CalvoLio.Library.Api
 
         public int HTTP_CODE { get; } = HTTP_NONE;
 
-        public ApiException() : this(-1)
+        public ApiException() : this(HTTP_NONE)
         {
         }
 

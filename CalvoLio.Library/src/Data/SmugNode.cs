@@ -83,16 +83,16 @@ namespace CalvoLio.Library.Data
         {
             var result = base.UpdateFrom(other);
             // Throws InvalidCastException if other is not a SmugAlbum.
-            var cast = (SmugAlbum)other;
-            if (this.ImageCount != cast.ImageCount)
+            var album = (SmugAlbum)other;
+            if (this.ImageCount != album.ImageCount)
             {
-                this.ImageCount = cast.ImageCount;
+                this.ImageCount = album.ImageCount;
                 result = true;
             }
 
-            if (this.SecurityType != cast.SecurityType)
+            if (this.SecurityType != album.SecurityType)
             {
-                this.SecurityType = cast.SecurityType;
+                this.SecurityType = album.SecurityType;
                 result = true;
             }
             return result;
@@ -112,20 +112,20 @@ namespace CalvoLio.Library.Data
         {
             var result = base.UpdateFrom(other);
             // Throws if other is not a SmugFolder. AlbumCount and FolderCount are not compared.
-            var cast = (SmugFolder)other;
-            if (this.SecurityType != cast.SecurityType)
+            var folder = (SmugFolder)other;
+            if (this.SecurityType != folder.SecurityType)
             {
-                this.SecurityType = cast.SecurityType;
+                this.SecurityType = folder.SecurityType;
                 result = true;
             }
-            if (this.UrlPath != cast.UrlPath)
+            if (this.UrlPath != folder.UrlPath)
             {
-                this.UrlPath = cast.UrlPath;
+                this.UrlPath = folder.UrlPath;
                 result = true;
             }
-            if (this.IsEmpty != cast.IsEmpty)
+            if (this.IsEmpty != folder.IsEmpty)
             {
-                this.IsEmpty = cast.IsEmpty;
+                this.IsEmpty = folder.IsEmpty;
                 result = true;
             }
             return result;
@@ -146,20 +146,20 @@ namespace CalvoLio.Library.Data
         {
             var result = base.UpdateFrom(other);
             // Throws if other is not a SmugUser. Nickname, Token and Secret are left unchanged.
-            var cast = (SmugUser)other;
-            if (this.Plan != cast.Plan)
+            var user = (SmugUser)other;
+            if (this.Plan != user.Plan)
             {
-                this.Plan = cast.Plan;
+                this.Plan = user.Plan;
                 result = true;
             }
-            if (this.RefTag != cast.RefTag)
+            if (this.RefTag != user.RefTag)
             {
-                this.RefTag = cast.RefTag;
+                this.RefTag = user.RefTag;
                 result = true;
             }
-            if (this.CoverImage != cast.CoverImage)
+            if (this.CoverImage != user.CoverImage)
             {
-                this.CoverImage = cast.CoverImage;
+                this.CoverImage = user.CoverImage;
                 result = true;
             }
             return result;

@@ -65,7 +65,7 @@ namespace CalvoLio.Library.Api.Java
 			{
 				nickname = requestData.TestNickname;
 			}
-			return GetAlbums(requestData, new com.calvolio.api.APIUri.Builder(Api.GetConfig(requestData)).setTypeWithKey("/folder/user", nickname).build().uriString());
+			return GetAlbums(requestData, new com.calvolio.api.APIUri.Builder(Api.GetConfig(requestData)).setTypeWithKey(FolderApi.API_FOLDER_TYPE, nickname).build().uriString());
 		}
 
 		/** Get all albums beneath the supplied node. */
@@ -113,9 +113,9 @@ namespace CalvoLio.Library.Api.Java
 
 				// Compare the API clock with our local clock, so API times can be compared without
 				// offsets for time zone or DST
-				long apiTimeMs = java.lang.Long.valueOf(((org.scribe.builder.api.DefaultApi10a)config.getCalvoLioApiInstance()).getTimestampService().getTimestampInSeconds()).longValue() * 1000L;
-				DateTime UNIX_EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-				long nowTimeMs = (DateTime.Now.ToUniversalTime() - UNIX_EPOCH).Ticks / TimeSpan.TicksPerMillisecond;
+				long apiTimeMs = java.lang.Long.valueOf(config.getCalvoLioApiInstance().getTimestampService().getTimestampInSeconds()).longValue() * 1000L;
+				DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+				long nowTimeMs = (DateTime.Now.ToUniversalTime() - unixEpoch).Ticks / TimeSpan.TicksPerMillisecond;
 				TIME_OFFSET_MS = nowTimeMs - apiTimeMs;
 				log.Log("Api time offset: " + TIME_OFFSET_MS + " api: " + apiTimeMs + " now: " + nowTimeMs);
 
@@ -156,7 +156,7 @@ namespace CalvoLio.Library.Api.Java
 
 				if (e is ApiException)
 				{
-					throw (ApiException)e;
+					throw e;
 				}
 				else
 				{
@@ -300,7 +300,7 @@ namespace CalvoLio.Library.Api.Java
 		 * Create an album in the given folder
 		 * @return the new album, or null when creation failed
 		 */
-		public static SmugAlbum CreateAlbum(ApiAuthentication requestData, string folderPath, string name, string desription, string keywords, string visibility, string access, string password, string passwordHint, string grants)
+		public static SmugAlbum CreateAlbum(ApiAuthentication requestData, string folderPath, string name, string description, string keywords, string visibility, string access, string password, string passwordHint, string grants)
 		{
 			var log = SmugLog.GetLogger();
 			try
@@ -319,7 +319,7 @@ namespace CalvoLio.Library.Api.Java
 				com.calvolio.api.resource.Resource resource = com.calvolio.api.APIResource.Factory.newResourceOfType("Album", Api.GetConfig(requestData), keys);
 				resource.set("AutoRename", "true");
 				resource.set("Name", name);
-				resource.set("Description", desription);
+				resource.set("Description", description);
 				resource.set("Keywords", keywords);
 				resource.set("Privacy", visibility);
 				resource.set("SecurityType", access);
@@ -335,7 +335,7 @@ namespace CalvoLio.Library.Api.Java
 
 				var headers = new java.util.HashMap();
 				headers.put("Content-Type", "application/json");
-				if (!resource.save(headers, (java.util.List)null))
+				if (!resource.save(headers, null))
 				{
 					log.LogError("Error create album failed: " + folderPath);
 					return null;

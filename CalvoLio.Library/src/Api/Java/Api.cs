@@ -38,7 +38,7 @@ namespace CalvoLio.Library.Api.Java
 			DEFAULT_PARAMS.add(APIRequestParam.PRETTY);
 
 			// Limit request concurrency
-			APIRequest.setMaxHttpConnections(40);
+			APIRequest.setMaxHttpConnections(Constants.MAX_HTTP_CONNECTIONS);
 			// Cookies are kept in a store shared by requests made through APIRequest.
 			APIRequest.enableCookieStore();
 		}
@@ -166,8 +166,7 @@ namespace CalvoLio.Library.Api.Java
 			APIResponse response = request.execute();
 			if (response.succeeded())
 			{
-				com.calvolio.api.resource.Resource[] resp = APIResource.Factory.resourcesFromResponse(response);
-				return resp;
+				return APIResource.Factory.resourcesFromResponse(response);
 			}
 			else
 			{

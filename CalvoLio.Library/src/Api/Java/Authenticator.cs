@@ -56,12 +56,6 @@ namespace CalvoLio.Library.Api.Java
 						return new AuthorizationResult(AuthorizationResult.STATUS.BAD_RESPONSE);
 					}
 
-					List<com.calvolio.api.APIRequestParam> paramList = new List<com.calvolio.api.APIRequestParam>();
-					paramList.Add(new com.calvolio.api.APIRequestParam("Email", email));
-					paramList.Add(new com.calvolio.api.APIRequestParam("Password", password));
-					if (otpcode != null)
-						paramList.Add(new APIRequestParam("OTPCode", otpcode));
-
 					// The second argument is true here, unlike the API requests built elsewhere
 					// with false.
 					com.calvolio.api.APIRequest.Builder builder = new com.calvolio.api.APIRequest.BuilderWithUri(AuthService.getAuthorizationUrl(RequestToken), true);

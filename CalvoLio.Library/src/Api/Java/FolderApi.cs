@@ -104,7 +104,7 @@ namespace CalvoLio.Library.Api.Java
 			Amib.Threading.SmartThreadPool threadPool = new Amib.Threading.SmartThreadPool(IDLE_TIMEOUT, CONCURRENT_REQUESTS);
 			try
 			{
-				string folderType = new APIUri.Builder(Api.GetConfig(requestData)).fromUriWithAction(APIUri.fromString(uri), ACTION_FOLDERS).build().uriString();
+				string foldersUri = new APIUri.Builder(Api.GetConfig(requestData)).fromUriWithAction(APIUri.fromString(uri), ACTION_FOLDERS).build().uriString();
 				// First get the page info so we can set page parameters
 				ArrayList paramList = new ArrayList();
 				paramList.add(new com.calvolio.api.APIRequestParam("start", "1"));
@@ -113,14 +113,14 @@ namespace CalvoLio.Library.Api.Java
 				paramList.add(new com.calvolio.api.APIRequestParam("_verbosity", "1"));
 
 				int totalCount = 0;
-				json.JSONObject responseJson = Api.MakeJSONAPIRequest(BuildAPIRequest(requestData, folderType, paramList));
+				json.JSONObject responseJson = Api.MakeJSONAPIRequest(BuildAPIRequest(requestData, foldersUri, paramList));
 				// A response lacking Pages.Total is treated as an error, not as an empty list.
 				if (responseJson.has("Pages") && responseJson.getJSONObject("Pages").has("Total"))
 					totalCount = responseJson.getJSONObject("Pages").getInt("Total");
 				else
 					throw new Exception("No pages structure on json: " + responseJson.toString(3));
 
-				Logger.Log("GetFolders for " + folderType + " children: " + totalCount);
+				Logger.Log("GetFolders for " + foldersUri + " children: " + totalCount);
 
 				// Don't bother threading if there aren't any folders
 				if (totalCount == 0)
@@ -133,21 +133,21 @@ namespace CalvoLio.Library.Api.Java
 				// For example 300 folders queue starts 1, 126 and 251, each asking for 125.
 				for (int i = 1; i <= totalCount; i += REQUEST_SIZE)
 				{
-					results.Add(threadPool.QueueWorkItem(GetFolders, requestData, folderType, i, REQUEST_SIZE));
+					results.Add(threadPool.QueueWorkItem(GetFolders, requestData, foldersUri, i, REQUEST_SIZE));
 				}
 				// Wait for all pages before reading any result, so the merged list stays in page
 				// order.
 				threadPool.WaitForIdle();
 
-				List<SmugFolder> tocheck = new List<SmugFolder>();
+				List<SmugFolder> folders = new List<SmugFolder>();
 				foreach (Amib.Threading.IWorkItemResult<SmugFolder[]> result in results)
 				{
 					// Result rethrows a worker's failure; the catch below unwraps it so an
 					// ApiException from a page keeps its status.
-					tocheck.AddRange(result.Result);
+					folders.AddRange(result.Result);
 				}
-				Logger.Log("Returning " + tocheck.Count + " folders for " + folderType);
-				return tocheck.ToArray();
+				Logger.Log("Returning " + folders.Count + " folders for " + foldersUri);
+				return folders.ToArray();
 			}
 			catch (Exception exc)
 			{
@@ -231,28 +231,28 @@ namespace CalvoLio.Library.Api.Java
 			SmugFolder toReturn = new SmugFolder();
 
 			// The cast assumes every Resource here is an APIResource.
-			json.JSONObject dj = ((APIResource)resource).getDataJson();
-			toReturn.Uri = dj.optString("Uri", null);
-			toReturn.WebUri = dj.optString("WebUri", null);
-			toReturn.NodeId = dj.optString("NodeID", null);
-			toReturn.Name = TextUtils.NormalizeApiText(dj.optString("Name", null));
-			toReturn.Description = TextUtils.NormalizeApiText(dj.optString("Description", null));
-			toReturn.IsEmpty = dj.optBoolean("IsEmpty", false);
-			toReturn.Privacy = dj.optString("Privacy", null);
-			toReturn.SecurityType = dj.optString("SecurityType", null);
-			toReturn.UrlPath = dj.optString("UrlPath", null);
+			json.JSONObject data = ((APIResource)resource).getDataJson();
+			toReturn.Uri = data.optString("Uri", null);
+			toReturn.WebUri = data.optString("WebUri", null);
+			toReturn.NodeId = data.optString("NodeID", null);
+			toReturn.Name = TextUtils.NormalizeApiText(data.optString("Name", null));
+			toReturn.Description = TextUtils.NormalizeApiText(data.optString("Description", null));
+			toReturn.IsEmpty = data.optBoolean("IsEmpty", false);
+			toReturn.Privacy = data.optString("Privacy", null);
+			toReturn.SecurityType = data.optString("SecurityType", null);
+			toReturn.UrlPath = data.optString("UrlPath", null);
 
 			try
 			{
-				json.JSONObject urisObject = dj.getJSONObject("Uris");
+				json.JSONObject urisObject = data.getJSONObject("Uris");
 				if (null != urisObject)
 				{
-					object jo = urisObject.opt("HighlightImage");
-					if (null != jo)
+					object highlight = urisObject.opt("HighlightImage");
+					if (null != highlight)
 					{
-						if (jo is json.JSONObject)
+						if (highlight is json.JSONObject)
 						{
-							json.JSONObject image = ((json.JSONObject)jo).optJSONObject("Image");
+							json.JSONObject image = ((json.JSONObject)highlight).optJSONObject("Image");
 
 							if (null != image)
 							{
@@ -278,7 +278,7 @@ namespace CalvoLio.Library.Api.Java
 							}
 						}
 						else
-							toReturn.Highlight = jo.ToString();
+							toReturn.Highlight = highlight.ToString();
 					}
 				}
 			}
@@ -298,7 +298,7 @@ namespace CalvoLio.Library.Api.Java
 		/// <param name="requestData">Request data.</param>
 		/// <param name="folderPath">Folder path.</param>
 		/// <param name="name">Name.</param>
-		/// <param name="desription">Desription.</param>
+		/// <param name="description">Description.</param>
 		/// <param name="keywords">Keywords.</param>
 		/// <param name="visibility">Visibility i.e. Private, Unlisted, Public, with grants access could be Friends (old concept now represented by Private folder with friends users on the share allowed).</param>
 		/// <param name="access">Access i.e. method of showing contents (changed v2 of api), values seem to be Password, PasswordProtected, Public</param>
@@ -307,7 +307,7 @@ namespace CalvoLio.Library.Api.Java
 		/// <param name="grants">Grants, will be used if access is GrantAccess. It is a comma seperated list of nicknames (will not create invite if user already has access)</param>
 		/// <param name="sortMethod">Sort method (e.g. DateTimeOriginal).</param>
 		/// <param name="sortDirection">Sort direction (e.g. Ascending).</param>
-		public static SmugFolder CreateFolder(ApiAuthentication requestData, string folderPath, string name, string desription, string keywords, string visibility, string access, string password, string passwordHint, string grants, string sortMethod = null, string sortDirection = null)
+		public static SmugFolder CreateFolder(ApiAuthentication requestData, string folderPath, string name, string description, string keywords, string visibility, string access, string password, string passwordHint, string grants, string sortMethod = null, string sortDirection = null)
 		{
 			SmugLog Logger = SmugLog.GetLogger();
 			try
@@ -319,7 +319,7 @@ namespace CalvoLio.Library.Api.Java
 				FolderResource newFolder = new FolderResource(Api.GetConfig(requestData), requestData.Nickname, folderPath, name);
 				// With AutoRename set, a name clash does not make creation fail.
 				newFolder.set("AutoRename", "true");
-				newFolder.set("Description", desription);
+				newFolder.set("Description", description);
 				newFolder.set("Keywords", keywords);
 				newFolder.set("Privacy", visibility);
 				newFolder.set("SecurityType", null == access ? "None" : access); // Default to None

@@ -105,36 +105,35 @@ namespace CalvoLio.Library.Api.Java
                 parameters.add(new APIRequestParam("_filter", ""));
                 parameters.add(new APIRequestParam("_verbosity", "1"));
 
-                int pages = 0;
+                int totalCount = 0;
                 logger.Log("GetImages getting size for " + imagesUriString);
                 var resultsImagesResponse = MakeJSONAPIRequest(BuildAPIRequest(requestData, imagesUriString, parameters));
                 if (resultsImagesResponse.has("Pages") && resultsImagesResponse.getJSONObject("Pages").has("Total"))
                 {
-                    pages = resultsImagesResponse.getJSONObject("Pages").getInt("Total");
+                    totalCount = resultsImagesResponse.getJSONObject("Pages").getInt("Total");
                 }
-                var apiInstance = config.getCalvoLioApiInstance();
 
-                logger.Log("GetImages for " + imagesUriString + " children: " + pages.ToString());
+                logger.Log("GetImages for " + imagesUriString + " children: " + totalCount.ToString());
 
-                // A missing Pages or Total leaves pages at zero, so the result is an empty array
+                // A missing Pages or Total leaves totalCount at zero, so the result is an empty array
                 // rather than an error.
-                if (pages == 0)
+                if (totalCount == 0)
                 {
                     return new SmugImage[0];
                 }
 
-                List<IWorkItemResult<SmugImage[]>> requestPool = new List<IWorkItemResult<SmugImage[]>>();
+                List<IWorkItemResult<SmugImage[]>> results = new List<IWorkItemResult<SmugImage[]>>();
 
                 int start = 1;
 
                 // Always requests one page more than a whole division gives, e.g. 250 images make
                 // 3 requests (starts 1, 126, 251) and 100 images make 1; an extra trailing page
                 // comes back empty.
-                var pageCalc = (pages / REQUEST_SIZE) + 1;
+                var pageCount = (totalCount / REQUEST_SIZE) + 1;
 
-                for (int i = 0; i < pageCalc; i++)
+                for (int i = 0; i < pageCount; i++)
                 {
-                    requestPool.Add(requestThreadPool.QueueWorkItem(GetImages, requestData, imagesUriString, start, REQUEST_SIZE));
+                    results.Add(requestThreadPool.QueueWorkItem(GetImages, requestData, imagesUriString, start, REQUEST_SIZE));
                     start += REQUEST_SIZE;
                 }
                 // Every work item must finish before the results are read, and results are
@@ -143,7 +142,7 @@ namespace CalvoLio.Library.Api.Java
 
                 var finalImages = new List<SmugImage>();
 
-                foreach (var requestResult in requestPool)
+                foreach (var requestResult in results)
                 {
                     finalImages.AddRange(requestResult.Result);
                 }
@@ -312,9 +311,7 @@ namespace CalvoLio.Library.Api.Java
                     image.setMaxWaitForProcessingSecondsPostUpload(0);
                 }
 
-                java.util.List targetListLayout = null;
-
-                bool retVal = image.save(targetFile, new AndroidUploadCallback(callback), headerMap, targetListLayout);
+                bool retVal = image.save(targetFile, new AndroidUploadCallback(callback), headerMap, null);
                 if (retVal)
                 {
                     // The upload has already succeeded at this point, so failing to read the key
@@ -449,11 +446,11 @@ namespace CalvoLio.Library.Api.Java
                             if (dateTimeOriginal != null)
                             {
                                 uploadDataJson.put(ImageApi.DATE_TIME_ORIGINAL, dateTimeOriginal.ToString());
-                                object SubSecTimeOriginal = null;
-                                uploadData.TryGetValue(ImageApi.SUBSEC_TIME_ORIGINAL, out SubSecTimeOriginal);
-                                if (SubSecTimeOriginal != null)
+                                object subSecTimeOriginal = null;
+                                uploadData.TryGetValue(ImageApi.SUBSEC_TIME_ORIGINAL, out subSecTimeOriginal);
+                                if (subSecTimeOriginal != null)
                                 {
-                                    uploadDataJson.put(ImageApi.SUBSEC_TIME_ORIGINAL, SubSecTimeOriginal.ToString());
+                                    uploadDataJson.put(ImageApi.SUBSEC_TIME_ORIGINAL, subSecTimeOriginal.ToString());
                                 }
                             }
                             metaDataJson.put(upload.ID.ToString(), uploadDataJson);

@@ -57,30 +57,30 @@ namespace CalvoLio.Library.Api.Java
         { 
             HashMap expansionParams = new HashMap(); 
 
-            List highlightParams = new ArrayList(); 
+            List bioImageParams = new ArrayList(); 
             // An empty _filter at this level leaves only the ImageSizeDetails URI to follow into
             // the next expansion.
-            highlightParams.add(new APIRequestParam("_filter", ""));
-            highlightParams.add(new APIRequestParam(
+            bioImageParams.add(new APIRequestParam("_filter", ""));
+            bioImageParams.add(new APIRequestParam(
                     "_filteruri", 
                     SmugAttribute.IMAGESIZEDETAILS)); 
 
-            expansionParams.put(EndpointNames.BioImage.name(), highlightParams); 
+            expansionParams.put(EndpointNames.BioImage.name(), bioImageParams); 
 
             // Seems as though the ImageSizeDetails needs to also return an ImageSizeSmall
             // for the set in order for the header cover to work (was coming back null before). So we'll
             // ask for both here. 
-            highlightParams = new ArrayList(); 
-            highlightParams.add(new APIRequestParam(
+            bioImageParams = new ArrayList(); 
+            bioImageParams.add(new APIRequestParam(
                     "_filter", 
                     "ImageSizeSmall"));  
-            highlightParams.add(new APIRequestParam(
+            bioImageParams.add(new APIRequestParam(
                     "_filteruri", 
                     ""));    
 
             // The nested key must be exactly the parent key, then ".", then the child URI name, or
             // the second level is not applied.
-            expansionParams.put(EndpointNames.BioImage.name() + "." + SmugAttribute.IMAGESIZEDETAILS, highlightParams); 
+            expansionParams.put(EndpointNames.BioImage.name() + "." + SmugAttribute.IMAGESIZEDETAILS, bioImageParams); 
 
 
             // Bug #43: Addition of CoverImage as a cover for the side tree nav and other places 
@@ -110,12 +110,12 @@ namespace CalvoLio.Library.Api.Java
                     + SmugAttribute.IMAGESIZEDETAILS, coverImageParams); 
 
 
-            List fidUserProfile = new ArrayList(); 
+            List userProfileParams = new ArrayList(); 
             // A nested param, unlike the plain ones above, so the filter applies inside the
             // UserProfile expansion.
-            fidUserProfile.add(APIRequestParam.newNestedRequestParam("_filter", 
+            userProfileParams.add(APIRequestParam.newNestedRequestParam("_filter", 
                     USER_PROFILE_EXPANSION_FILTER_STRING));
-            expansionParams.put(SmugAttribute.ENDPOINT_USERPROFILE, fidUserProfile); 
+            expansionParams.put(SmugAttribute.ENDPOINT_USERPROFILE, userProfileParams); 
 
             return expansionParams; 
         } 
@@ -132,7 +132,7 @@ namespace CalvoLio.Library.Api.Java
             // needed in the path.
             APIUri.Builder builder = new APIUri.Builder(config)
                     .setAction(ACTION_AUTHUSER); 
-            APIUri user = builder.build(); 
+            APIUri userUri = builder.build(); 
 
             // Step 2, build the parameters we're going to output.
             ArrayList requestParams = new ArrayList(); 
@@ -143,7 +143,7 @@ namespace CalvoLio.Library.Api.Java
             requestParams.add(new APIRequestParam("_expand", getUserExpansions())); 
 
             // Step 3, get it done.
-            return FromResource(MakeResourceAPIRequest(BuildAPIRequest(requestData, user.uriString(), requestParams))); 
+            return FromResource(MakeResourceAPIRequest(BuildAPIRequest(requestData, userUri.uriString(), requestParams))); 
         } 
 
         /// <summary>
@@ -211,10 +211,10 @@ namespace CalvoLio.Library.Api.Java
                     org.json.JSONObject coverImageJO = ((org.json.JSONObject)coverImage).optJSONObject(SmugAttribute.COVERIMAGE); 
                     if (coverImageJO != null)
                     {
-                        org.json.JSONObject imageUroUriJO = coverImageJO.optJSONObject(SmugAttribute.URIS); 
-                        if (imageUroUriJO != null) 
+                        org.json.JSONObject coverImageUrisJO = coverImageJO.optJSONObject(SmugAttribute.URIS); 
+                        if (coverImageUrisJO != null) 
                         { 
-                            org.json.JSONObject imageDetailsJO = imageUroUriJO.optJSONObject(SmugAttribute.IMAGESIZEDETAILS); 
+                            org.json.JSONObject imageDetailsJO = coverImageUrisJO.optJSONObject(SmugAttribute.IMAGESIZEDETAILS); 
                             if (imageDetailsJO != null)
                             {
                                 org.json.JSONObject imageImageSizeDetailsJO = imageDetailsJO.optJSONObject(SmugAttribute.IMAGESIZEDETAILS); 
@@ -237,7 +237,7 @@ namespace CalvoLio.Library.Api.Java
                 // profile's own fields, and with nothing usable Name keeps any earlier value.
                 if (userProfile != null && userProfile.has(SmugAttribute.ENDPOINT_USERPROFILE))
                 {
-                    org.json.JSONObject userProfileObject = (org.json.JSONObject)userProfile.optJSONObject(SmugAttribute.ENDPOINT_USERPROFILE); 
+                    org.json.JSONObject userProfileObject = userProfile.optJSONObject(SmugAttribute.ENDPOINT_USERPROFILE); 
                     if (userProfileObject != null)
                     { 
                         // optString returns "" for a missing key, so a missing display name goes
@@ -294,10 +294,10 @@ namespace CalvoLio.Library.Api.Java
             try { 
                 ArrayList urlParams = new ArrayList(); 
                 string urlToUse = "/api/v2/albumtemplate!userdefault"; 
-                org.json.JSONObject requestxml = MakeJSONAPIRequest(BuildAPIRequest(requestData, urlToUse, urlParams));                     
+                org.json.JSONObject responseJson = MakeJSONAPIRequest(BuildAPIRequest(requestData, urlToUse, urlParams));                     
                 // A null response makes jsonAlbumTemplateholder null. The optString call below
                 // then throws, and the catch returns null.
-                var jsonAlbumTemplateholder = requestxml?.getJSONObject("AlbumTemplateUserDefault");
+                var jsonAlbumTemplateholder = responseJson?.getJSONObject("AlbumTemplateUserDefault");
                 CalvoLio.Library.Data.SmugAlbum albumTemplate = new CalvoLio.Library.Data.SmugAlbum(); 
 
                 albumTemplate.Privacy = jsonAlbumTemplateholder.optString(SmugAttribute.PRIVACY, null);
@@ -335,61 +335,61 @@ namespace CalvoLio.Library.Api.Java
                 // I could use params to narrow down the requests, but it's not a big waste to get all types and 
                 // break out.
                 
-                org.json.JSONObject requestxml = MakeJSONAPIRequest(BuildAPIRequest(requestData, urlToUse, urlParams));                     
-                var userUploadLimits = requestxml?.getJSONArray("UserUploadLimits");
+                org.json.JSONObject responseJson = MakeJSONAPIRequest(BuildAPIRequest(requestData, urlToUse, urlParams));                     
+                var userUploadLimits = responseJson?.getJSONArray("UserUploadLimits");
 
                 if (userUploadLimits != null) { 
-                    CalvoLio.Library.Data.SmugUploadLimits sul = new CalvoLio.Library.Data.SmugUploadLimits(); 
+                    CalvoLio.Library.Data.SmugUploadLimits limits = new CalvoLio.Library.Data.SmugUploadLimits(); 
                     for (int i = 0; i < userUploadLimits.length(); i++) { 
                         var userUploadLimit = userUploadLimits.getJSONObject(i); 
-                        var t = userUploadLimit.getString("Type");
+                        var type = userUploadLimit.getString("Type");
                         // Type names are compared case-sensitively. MaxSize is read with getLong,
                         // which throws when the key is missing, and then the whole call returns
                         // null.
-                        if (t.Equals("Image")) { 
-                            sul.ImageMaxSize = userUploadLimit.getLong("MaxSize");
+                        if (type.Equals("Image")) { 
+                            limits.ImageMaxSize = userUploadLimit.getLong("MaxSize");
                             if (userUploadLimit.has("AcceptedFileTypes")) { 
-                                sul.ImageFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AcceptedFileTypes")); 
+                                limits.ImageFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AcceptedFileTypes")); 
                             } else { 
                                 // With no list from the server, images fall back to this fixed
                                 // filter instead of null.
-                                sul.ImageFileTypes = "*.jpg; *.jpeg; *.png; *.gif; *.heic;"; 
+                                limits.ImageFileTypes = Constants.SUPPORTED_PHOTOS; 
                             } 
-                        } else if (t.Equals("RAW")) { 
-                            sul.RawMaxSize = userUploadLimit.getLong("MaxSize"); 
+                        } else if (type.Equals("RAW")) { 
+                            limits.RawMaxSize = userUploadLimit.getLong("MaxSize"); 
                             if (userUploadLimit.has("AcceptedFileTypes")) { 
-                                sul.AcceptedRawFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AcceptedFileTypes")); 
+                                limits.AcceptedRawFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AcceptedFileTypes")); 
                             } else { 
-                                sul.AcceptedRawFileTypes = ""; 
+                                limits.AcceptedRawFileTypes = ""; 
                             } 
 
                             if (userUploadLimit.has("AdditionalKnownFileTypes")) { 
-                                sul.AdditionalRawFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AdditionalKnownFileTypes")); 
+                                limits.AdditionalRawFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AdditionalKnownFileTypes")); 
                             } else { 
-                                sul.AdditionalRawFileTypes = ""; 
+                                limits.AdditionalRawFileTypes = ""; 
                             } 
-                        } else if (t.Equals("Sidecar")) { 
+                        } else if (type.Equals("Sidecar")) { 
                             if (userUploadLimit.has("AcceptedFileTypes")) { 
-                                sul.AcceptedSidecarFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AcceptedFileTypes")); 
+                                limits.AcceptedSidecarFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AcceptedFileTypes")); 
                             } else { 
-                                sul.AcceptedSidecarFileTypes = ""; 
+                                limits.AcceptedSidecarFileTypes = ""; 
                             } 
 
                             if (userUploadLimit.has("AdditionalKnownFileTypes")) { 
-                                sul.AdditionalSidecarFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AdditionalKnownFileTypes")); 
+                                limits.AdditionalSidecarFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AdditionalKnownFileTypes")); 
                             } else { 
-                                sul.AdditionalSidecarFileTypes = ""; 
+                                limits.AdditionalSidecarFileTypes = ""; 
                             } 
-                        } else if (t.Equals("Video")) { 
-                            sul.VideoMaxSize = userUploadLimit.getLong("MaxSize"); 
-                            sul.VideoMaxDuration = userUploadLimit.getLong("MaxDuration"); 
+                        } else if (type.Equals("Video")) { 
+                            limits.VideoMaxSize = userUploadLimit.getLong("MaxSize"); 
+                            limits.VideoMaxDuration = userUploadLimit.getLong("MaxDuration"); 
                             // Video has no fallback: a missing AcceptedFileTypes throws, and the
                             // whole result becomes null.
-                            sul.VideoFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AcceptedFileTypes"));
+                            limits.VideoFileTypes = ProcessFileData(userUploadLimit.getJSONArray("AcceptedFileTypes"));
                         }
                     } 
 
-                    return sul; 
+                    return limits; 
                 }
             } catch (Exception ex) { 
                 SmugLog.GetLogger().LogError(ex); 
@@ -406,13 +406,13 @@ namespace CalvoLio.Library.Api.Java
         /// <param name="fileData">array of file extensions</param>
         /// <returns></returns>
         private static string ProcessFileData(org.json.JSONArray fileData) { 
-            string retstr = ""; 
+            string extensions = ""; 
             try {
                 for (int i = 0; i < fileData.length(); i++) { 
                     // he they are just JSONObject, not the CalvoLio one, for the Uris entry
-                    var sp = fileData.getJSONObject(i);
-                    if (sp.has("Extension")) { 
-                        retstr += "*." + sp.getString("Extension") + "; ";
+                    var fileType = fileData.getJSONObject(i);
+                    if (fileType.has("Extension")) { 
+                        extensions += "*." + fileType.getString("Extension") + "; ";
                     }
                 }
             } catch (Exception ex) { 
@@ -421,9 +421,9 @@ namespace CalvoLio.Library.Api.Java
 
             // Lowercases the result and trims the trailing space. An empty result returns null, so
             // callers see null rather than "".
-            retstr = retstr.ToLowerInvariant().Trim(); 
-            if (!retstr.Equals("")) { 
-                return retstr;
+            extensions = extensions.ToLowerInvariant().Trim(); 
+            if (!extensions.Equals("")) { 
+                return extensions;
             } 
 
             return null; 
