@@ -47,8 +47,8 @@ namespace CalvoLio.Data
 
                     // These are captured before GetFolders and GetAlbums set the flags to true, so
                     // they reflect whether the children came from the cache rather than the API.
-                    var needsAlbums = parent.LoadedAlbums;
-                    var needsFolders = parent.LoadedFolders;
+                    var albumsWereLoaded = parent.LoadedAlbums;
+                    var foldersWereLoaded = parent.LoadedFolders;
 
                     Task<List<SmugFolder>> foldersTask = Task.Factory.StartNew<List<SmugFolder>>(() =>
                     {
@@ -64,7 +64,7 @@ namespace CalvoLio.Data
 
                     // A background refresh is started only when both lists were served from the
                     // cache; if either list was just fetched from the API it is already current.
-                    if (needsAlbums && needsFolders)
+                    if (albumsWereLoaded && foldersWereLoaded)
                     {
                         RefreshController.RefreshOnThread(parent);
                     }

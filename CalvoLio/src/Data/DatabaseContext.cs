@@ -167,16 +167,16 @@ namespace CalvoLio.Data
                 Folders.AddRange(folders);
                 SaveChanges();
             }
-            catch (DbUpdateException ex) when ((ex.InnerException as SqliteException)?.SqliteErrorCode == 19)
+            catch (DbUpdateException ex) when ((ex.InnerException as SqliteException)?.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
             {
                 // SQLite result code 19 is SQLITE_CONSTRAINT. Other database errors, and failures
                 // that have no SqliteException inside, go up to the caller.
                 if (ex.InnerException is SqliteException)
                 {
-                    SqliteException sex = (SqliteException) ex.InnerException;
-                    if (sex.SqliteErrorCode == 19) // Unique constraint exception while adding
+                    SqliteException sqliteException = (SqliteException) ex.InnerException;
+                    if (sqliteException.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT) // Unique constraint exception while adding
                     {
-                        SmugLog.GetLogger().LogError("Unique constraint failed while adding folders, reconciling...", sex);
+                        SmugLog.GetLogger().LogError("Unique constraint failed while adding folders, reconciling...", sqliteException);
                         // Each row is checked one at a time: rows whose Uri already exists are
                         // updated, the others are added, so the batch still goes in even when some
                         // rows are duplicates. The entities added by the failed AddRange are still
@@ -261,16 +261,16 @@ namespace CalvoLio.Data
                 Albums.AddRange(albums);
                 SaveChanges();
             }
-            catch (DbUpdateException ex) when ((ex.InnerException as SqliteException)?.SqliteErrorCode == 19)
+            catch (DbUpdateException ex) when ((ex.InnerException as SqliteException)?.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
             {
                 if (ex.InnerException is SqliteException)
                 {
-                    SqliteException sex = (SqliteException)ex.InnerException;
+                    SqliteException sqliteException = (SqliteException)ex.InnerException;
                     // Same reconciliation as AddFolders: on SQLITE_CONSTRAINT, albums are upserted
                     // one at a time by Uri.
-                    if (sex.SqliteErrorCode == 19) // Unique constraint exception while adding
+                    if (sqliteException.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT) // Unique constraint exception while adding
                     {
-                        SmugLog.GetLogger().LogError("Unique constraint failed while adding albums, reconciling...", sex);
+                        SmugLog.GetLogger().LogError("Unique constraint failed while adding albums, reconciling...", sqliteException);
                         foreach (SmugAlbum album in albums)
                         {
                             SmugAlbum dupeCheck = GetAlbum(album.Uri);

@@ -395,24 +395,24 @@ namespace CalvoLio.Queue
             lock (this)
             {
                 // try to reset by album uri
-                UploadProgress album;
-                Progress.AlbumProgress.TryGetValue(uri, out album);
+                UploadProgress albumProgress;
+                Progress.AlbumProgress.TryGetValue(uri, out albumProgress);
                 // An unknown uri changes nothing, but the event is still raised.
-                if (album != null)
+                if (albumProgress != null)
                 {
                     // reset album tally in the list view
-                    Progress.TotalUploads -= album.CompletedUploads;
-                    Progress.CompletedUploads -= album.CompletedUploads;
+                    Progress.TotalUploads -= albumProgress.CompletedUploads;
+                    Progress.CompletedUploads -= albumProgress.CompletedUploads;
 
                     // reset album tally in the queue view
-                    long totalBytes = album.TotalBytes;
+                    long totalBytes = albumProgress.TotalBytes;
                     // The album's byte totals are read before and after its reset and only the
                     // difference is taken off the overall totals. For example, going from 500/300
                     // bytes to 200/0 takes 300 off both overall TotalBytes and CompletedBytes.
-                    long completedBytes = album.CompletedBytes;
-                    album.ResetCompleted();
-                    Progress.TotalBytes -= (totalBytes - album.TotalBytes);
-                    Progress.CompletedBytes -= (completedBytes - album.CompletedBytes);
+                    long completedBytes = albumProgress.CompletedBytes;
+                    albumProgress.ResetCompleted();
+                    Progress.TotalBytes -= (totalBytes - albumProgress.TotalBytes);
+                    Progress.CompletedBytes -= (completedBytes - albumProgress.CompletedBytes);
                 }
             }
             ProgressEvent?.Invoke(this, new ProgressEventArgs { Type = ProgressEventArgs.TYPE.COMPLETED });
@@ -432,20 +432,20 @@ namespace CalvoLio.Queue
             lock (this)
             {
                 // try to reset by album uri
-                UploadProgress album;
-                Progress.AlbumProgress.TryGetValue(uri, out album);
-                if (album != null)
+                UploadProgress albumProgress;
+                Progress.AlbumProgress.TryGetValue(uri, out albumProgress);
+                if (albumProgress != null)
                 {
                     // reset album tally in the list view
-                    Progress.TotalUploads -= album.DuplicateUploads;
-                    Progress.DuplicateUploads -= album.DuplicateUploads;
+                    Progress.TotalUploads -= albumProgress.DuplicateUploads;
+                    Progress.DuplicateUploads -= albumProgress.DuplicateUploads;
 
                     // reset album tally in the queue view
-                    long totalBytes = album.TotalBytes;
-                    long completedBytes = album.CompletedBytes;
-                    album.ResetDuplicates();
-                    Progress.TotalBytes -= (totalBytes - album.TotalBytes);
-                    Progress.CompletedBytes -= (completedBytes - album.CompletedBytes);
+                    long totalBytes = albumProgress.TotalBytes;
+                    long completedBytes = albumProgress.CompletedBytes;
+                    albumProgress.ResetDuplicates();
+                    Progress.TotalBytes -= (totalBytes - albumProgress.TotalBytes);
+                    Progress.CompletedBytes -= (completedBytes - albumProgress.CompletedBytes);
                 }
             }
             ProgressEvent?.Invoke(this, new ProgressEventArgs { Type = ProgressEventArgs.TYPE.CANCELLED });
@@ -465,20 +465,20 @@ namespace CalvoLio.Queue
             lock (this)
             {
                 // try to reset by album uri
-                UploadProgress album;
-                Progress.AlbumProgress.TryGetValue(uri, out album);
-                if (album != null)
+                UploadProgress albumProgress;
+                Progress.AlbumProgress.TryGetValue(uri, out albumProgress);
+                if (albumProgress != null)
                 {
                     // reset album tally in the list view
-                    Progress.TotalUploads -= album.FailedUploads;
-                    Progress.FailedUploads -= album.FailedUploads;
+                    Progress.TotalUploads -= albumProgress.FailedUploads;
+                    Progress.FailedUploads -= albumProgress.FailedUploads;
 
                     // reset album tally in the queue view
-                    long totalBytes = album.TotalBytes;
-                    long completedBytes = album.CompletedBytes;
-                    album.ResetFailed();
-                    Progress.TotalBytes -= (totalBytes - album.TotalBytes);
-                    Progress.CompletedBytes -= (completedBytes - album.CompletedBytes);
+                    long totalBytes = albumProgress.TotalBytes;
+                    long completedBytes = albumProgress.CompletedBytes;
+                    albumProgress.ResetFailed();
+                    Progress.TotalBytes -= (totalBytes - albumProgress.TotalBytes);
+                    Progress.CompletedBytes -= (completedBytes - albumProgress.CompletedBytes);
                 }
             }
             ProgressEvent?.Invoke(this, new ProgressEventArgs { Type = ProgressEventArgs.TYPE.CANCELLED });

@@ -143,18 +143,18 @@ namespace CalvoLio.Queue
                     if (!file.Exists)
                     {
                         Logger.Log("UploadJob - file does not exist: " + file.FullName);
-                        var parentDir = StorageUtils.GetRootDirectory(file);
+                        var rootDir = StorageUtils.GetRootDirectory(file);
                         // A missing file under a root directory that still exists, or with no root
                         // directory, is treated as deleted, and the job is cancelled. A missing
                         // root directory, such as an unplugged drive, gives a non-permanent
                         // failure, so the job can run again once the drive is back.
-                        if (parentDir == null || parentDir.Exists)
+                        if (rootDir == null || rootDir.Exists)
                         {
-                            UploadController.GetInstance().Cancel(Upload);
+                            uploadController.Cancel(Upload);
                         }
                         else
                         {
-                            FailJob(string.Format(Properties.Resources.error_foldermissing, parentDir.FullName), false);
+                            FailJob(string.Format(Properties.Resources.error_foldermissing, rootDir.FullName), false);
                         }
                         return;
                     }
@@ -218,7 +218,7 @@ namespace CalvoLio.Queue
                                     var folder = db.GetFolder(AppSettings.GetInstance().AutoUploadFolderUri);
                                     if (folder != null)
                                     {
-                                        uri = "/api/v2/node/" + folder?.NodeId;
+                                        uri = "/api/v2/node/" + folder.NodeId;
                                     }
                                 }
                             }
@@ -245,8 +245,8 @@ namespace CalvoLio.Queue
                     string failureReason = null;
                     var retryable = false;
                     string md5 = null;
-                    string imageUri2 = null;
-                    var success = ImageApi.Upload(Authorization.GetAuthorization().GetApiAuthentication(), AppSettings.GetInstance().UploadLimits, Upload, this, false, out md5, out imageUri2, out failureReason, out retryable);
+                    string uploadedImageUri = null;
+                    var success = ImageApi.Upload(Authorization.GetAuthorization().GetApiAuthentication(), AppSettings.GetInstance().UploadLimits, Upload, this, false, out md5, out uploadedImageUri, out failureReason, out retryable);
                     if (success)
                     {
                         Logger.Log("Upload succeeded for " + Upload.ID + " Path: " + Upload.Path);
@@ -261,7 +261,7 @@ namespace CalvoLio.Queue
 
                         Upload.Status = SmugUpload.STATUS.SUCCESSFUL;
                         Upload.DateCompleted = AppUtils.GetTimeInSeconds();
-                        Upload.ImageUri = imageUri2;
+                        Upload.ImageUri = uploadedImageUri;
                         using (var db = new DatabaseContext())
                         {
                             db.UpdateUpload(Upload);
@@ -289,8 +289,7 @@ namespace CalvoLio.Queue
                                 {
                                     ext = ext.Substring(1);
                                 }
-                                var supportedVideos2 = Constants.GetSupportedVideos(limits);
-                                if (supportedVideos2.Contains(ext))
+                                if (supportedVideos.Contains(ext))
                                 {
                                     fileType = "Video";
                                 }
@@ -311,7 +310,7 @@ namespace CalvoLio.Queue
                                     }
                                 }
                             }
-                            CalvoLio.Utils.Snowplow.UploadComplete(md5, imageUri2, fileType, ext);
+                            CalvoLio.Utils.Snowplow.UploadComplete(md5, uploadedImageUri, fileType, ext);
                         }
                         catch (Exception ex)
                         {
@@ -471,7 +470,7 @@ namespace CalvoLio.Queue
             if (_lastPercent != percent)
             {
                 _reportedProgress = true;
-                UploadController.GetInstance().OnBytesUploaded(Upload, count - _lastReportedBytes);
+                uploadController.OnBytesUploaded(Upload, count - _lastReportedBytes);
                 _lastReportedBytes = count;
                 _lastPercent = percent;
             }
