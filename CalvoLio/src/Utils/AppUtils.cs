@@ -8,7 +8,7 @@ namespace CalvoLio.Utils
     {
         public static bool IsAppStore()
         {
-            return "App Store".Equals(GetInstallType());
+            return Snowplow.InstallType.APPSTORE.Equals(GetInstallType());
         }
 
         public static string GetInstallType()
@@ -17,7 +17,7 @@ namespace CalvoLio.Utils
             if (executable != null)
             {
                 // Store packages install under a WindowsApps folder.
-                return executable.Contains("WindowsApps") ? "App Store" : "CalvoLio";
+                return executable.Contains("WindowsApps") ? Snowplow.InstallType.APPSTORE : Snowplow.InstallType.CALVOLIO;
             }
 
             return null;
@@ -29,7 +29,7 @@ namespace CalvoLio.Utils
             currentTime = currentTime.ToUniversalTime();
             // Ticks count 100 ns units from 0001-01-01, not the Unix epoch, so this gives seconds
             // since year one; 10,000,000 ticks make a second.
-            return currentTime.Ticks/10000000;
+            return currentTime.Ticks / TimeSpan.TicksPerSecond;
         }
 
         public static long GetTimeInMilliseconds()
@@ -37,7 +37,7 @@ namespace CalvoLio.Utils
             DateTime currentTime = DateTime.Now;
             currentTime = currentTime.ToUniversalTime();
             // 10,000 ticks make a millisecond, with the same year-one origin.
-            return currentTime.Ticks / 10000;
+            return currentTime.Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         public static string GetPropertyName<T>(Expression<Func<T>> propertyLambda)

@@ -4,32 +4,32 @@ using System.Collections.Specialized;
 namespace CalvoLio.Utils
 {
     /// <summary>
-    /// Change notices are held back while SupressNotification is true; turning it off raises a
+    /// Change notices are held back while SuppressNotification is true; turning it off raises a
     /// single Reset if any change happened meanwhile.
     /// </summary>
     public class ObservableCollectionEx<T> : ObservableCollection<T>
     {
         #region Members
 
-        private bool _notificationSupressed = false;
-        private bool _supressNotification = false;
+        private bool _notificationSuppressed = false;
+        private bool _suppressNotification = false;
         #endregion
 
         #region Properties
 
-        public bool SupressNotification
+        public bool SuppressNotification
         {
-            get { return _supressNotification; }
+            get { return _suppressNotification; }
             set
             {
-                _supressNotification = value;
-                if ((_supressNotification == false) && (_notificationSupressed == true))
+                _suppressNotification = value;
+                if ((_suppressNotification == false) && (_notificationSuppressed == true))
                 {
                     //when we flip back the notification supression thecollection changed event must be fired to notify listeners
                     OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                     // Cleared only after the Reset, which passes through because suppression is
                     // already off.
-                    _notificationSupressed = false;
+                    _notificationSuppressed = false;
                 }
             }
         }
@@ -40,9 +40,9 @@ namespace CalvoLio.Utils
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (SupressNotification)
+            if (SuppressNotification)
             {
-                _notificationSupressed = true;
+                _notificationSuppressed = true;
             }
             else
             {

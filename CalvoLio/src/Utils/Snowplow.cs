@@ -388,12 +388,10 @@ namespace CalvoLio.Utils
                     context.Add("session_id", App.SessionId);
                     context.Add("install_id", AppSettings.GetInstance().InstallId);
 
-                    IContext appContext = new GenericContext()
+                    return new GenericContext()
                         .SetSchema(SCHEMA_APP)
                         .AddDict(context)
                         .Build();
-
-                    return appContext;
                 }
                 catch (Exception e)
                 {
@@ -423,12 +421,10 @@ namespace CalvoLio.Utils
                         context.Add("identity_id", p.IdentityId);
                     }
 
-                    IContext userContext = new GenericContext()
+                    return new GenericContext()
                         .SetSchema(SCHEMA_USER)
                         .AddDict(context)
                         .Build();
-
-                    return userContext;
                 }
                 catch (Exception e)
                 {
@@ -444,12 +440,10 @@ namespace CalvoLio.Utils
                     Dictionary<string, object> context = new Dictionary<string, object>();
                     context.Add("screen_name", screen);
 
-                    IContext screenContext = new GenericContext()
+                    return new GenericContext()
                         .SetSchema(SCHEMA_SCREEN)
                         .AddDict(context)
                         .Build();
-
-                    return screenContext;
                 }
                 catch (Exception e)
                 {
@@ -468,12 +462,10 @@ namespace CalvoLio.Utils
                     context.Add("total_videos", videos);
                     context.Add("selected_items", images + videos);
 
-                    IContext collectionContext = new GenericContext()
+                    return new GenericContext()
                         .SetSchema(SCHEMA_COLLECTION)
                         .AddDict(context)
                         .Build();
-
-                    return collectionContext;
                 }
                 catch (Exception e)
                 {
@@ -491,12 +483,10 @@ namespace CalvoLio.Utils
                     context.Add("image_uri", imageUri);
                     context.Add("image_size_uri", "");
 
-                    IContext imageContext = new GenericContext()
+                    return new GenericContext()
                         .SetSchema(SCHEMA_IMAGE)
                         .AddDict(context)
                         .Build();
-
-                    return imageContext;
                 }
                 catch (Exception e)
                 {
@@ -519,12 +509,10 @@ namespace CalvoLio.Utils
                     context.Add("visibility", node.Privacy );
                     context.Add("access", (node is SmugAlbum ? ((SmugAlbum)node).SecurityType : ((SmugFolder)node).SecurityType));
 
-                    IContext nodeContext = new GenericContext()
+                    return new GenericContext()
                         .SetSchema(SCHEMA_NODE)
                         .AddDict(context)
                         .Build();
-
-                    return nodeContext;
                 }
                 catch (Exception e)
                 {

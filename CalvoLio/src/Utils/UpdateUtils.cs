@@ -88,8 +88,6 @@ namespace CalvoLio.Utils {
         appSettings.Save();
 
         try {
-          var assemblyName = new AssemblyName(Assembly.GetExecutingAssembly().FullName);
-
           string response = null;
 
           using (var wc = new WebClient()) {
@@ -180,7 +178,7 @@ namespace CalvoLio.Utils {
           }
         } catch (Exception ex) {
 
-          bool log1 = true;
+          bool shouldLog = true;
 
           if (ex is WebException) {
             var wEx = (WebException)ex;
@@ -188,12 +186,12 @@ namespace CalvoLio.Utils {
               var httpResp = (HttpWebResponse)wEx.Response;
               if (httpResp.StatusCode == HttpStatusCode.Unauthorized ||
                 httpResp.StatusCode == HttpStatusCode.NotFound) {
-                log1 = false;
+                shouldLog = false;
               }
             }
           }
 
-          if (log1) {
+          if (shouldLog) {
             log.LogError(ex);
           }
         }
@@ -210,7 +208,7 @@ namespace CalvoLio.Utils {
         Uri myUri = new Uri(url);
 
         var lastSegment = myUri.Segments[myUri.Segments.Length - 1];
-        if (lastSegment?.ToLowerInvariant().EndsWith(".exe", StringComparison.OrdinalIgnoreCase) == true) {
+        if (lastSegment?.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) == true) {
           return lastSegment;
         }
       } catch (Exception e) {
@@ -230,16 +228,16 @@ namespace CalvoLio.Utils {
       foreach (var part in split) {
 
         if (i < 3) {
-          string part1 = part;
+          string paddedPart = part;
 
-          if (part1.Length == 1) {
-            part1 = "0" + part1;
+          if (paddedPart.Length == 1) {
+            paddedPart = "0" + paddedPart;
           }
 
           if (headVersion == null) {
-            headVersion = part1;
+            headVersion = paddedPart;
           } else {
-            headVersion += part1;
+            headVersion += paddedPart;
           }
         }
         i++;

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using CalvoLio.Data;
-using CalvoLio.Utils;
 using CalvoLio.Library;
 using CalvoLio.Library.Api.Java;
 using CalvoLio.Library.Data;
@@ -169,14 +168,14 @@ namespace CalvoLio.Utils
             {
                 allowsAutoUploadRaw = true;
 
-                List<String> autoUploadLocations = AppSettings.GetInstance().AutoUploadRAWDisabledLocations;
-                if (autoUploadLocations != null)
+                List<String> rawDisabledLocations = AppSettings.GetInstance().AutoUploadRAWDisabledLocations;
+                if (rawDisabledLocations != null)
                 {
                     // One of these locations and all of its subdirectories have RAW auto-upload
                     // turned off; a sibling that only shares the name's start does not.
-                    foreach(String auDirectory in autoUploadLocations)
+                    foreach(String disabledLocation in rawDisabledLocations)
                     {
-                        if(filename.Equals(auDirectory) || filename.StartsWith(auDirectory.TrimEnd('\\') + "\\"))
+                        if(filename.Equals(disabledLocation) || filename.StartsWith(disabledLocation.TrimEnd('\\') + "\\"))
                         {
                             allowsAutoUploadRaw = false;
                             break;
@@ -211,7 +210,7 @@ namespace CalvoLio.Utils
                         if (completedList.Count > 0)
                         {
                             // file/version was already uploaded
-                            if (fileInfo.LastWriteTime.ToUniversalTime().Ticks / 10000 <= completedList[completedList.Count - 1].DateModified)
+                            if (fileInfo.LastWriteTime.ToUniversalTime().Ticks / TimeSpan.TicksPerMillisecond <= completedList[completedList.Count - 1].DateModified)
                                 continue;
                         }
                         List<SmugUpload> uploadList = db.GetInQueueAutoUpload(fileInfo.FullName);
@@ -221,7 +220,7 @@ namespace CalvoLio.Utils
                             if (uploadList[uploadList.Count - 1].Status != SmugUpload.STATUS.FAILED)
                                 continue;
                             // different version, overwrite the queued image
-                            if (fileInfo.LastWriteTime.ToUniversalTime().Ticks / 10000 <= uploadList[uploadList.Count - 1].DateModified)
+                            if (fileInfo.LastWriteTime.ToUniversalTime().Ticks / TimeSpan.TicksPerMillisecond <= uploadList[uploadList.Count - 1].DateModified)
                                 continue;
                         }
                     }
@@ -267,7 +266,7 @@ namespace CalvoLio.Utils
                 // The depth error is passed on so the scan can record the watched root. Any other
                 // exception is logged, and the rest of this directory is skipped.
                 if (e is FolderDepthLimitException)
-                    throw e as FolderDepthLimitException;
+                    throw e;
             }
         }
 
@@ -278,8 +277,8 @@ namespace CalvoLio.Utils
             SmugAlbum smugAlbum = LookupAlbum(parent, galleryName, out parent);
             if (sCancelProcessing)
                 return;
-            bool isNewFolder = smugAlbum == null;
-            if (isNewFolder)
+            bool isNewAlbum = smugAlbum == null;
+            if (isNewAlbum)
             {
                 SmugUser user = null;
                 using (DatabaseContext db = new DatabaseContext())
@@ -296,12 +295,12 @@ namespace CalvoLio.Utils
                 string defPrivacy = albumSettings != null ? albumSettings.Privacy : DEFAULT_PRIVACY;
 
                 smugAlbum = DataController.CreateAlbum(parent, galleryName, "", "", defPrivacy, "None", null, null, null);
-                string location = "Home";
+                string location = Snowplow.CreateNewLocation.HOME;
                 if(parent is SmugFolder)
                 {
-                    location = "Folder";
+                    location = Snowplow.CreateNewLocation.FOLDER;
                 }
-                Snowplow.NewGalleryCreated(smugAlbum, "Auto-Upload", location, GetIncrement(galleryName));
+                Snowplow.NewGalleryCreated(smugAlbum, Snowplow.CreateNewSource.AUTO_UPLOAD, location, GetIncrement(galleryName));
             }
             if (sCancelProcessing)
                 return;
@@ -328,11 +327,11 @@ namespace CalvoLio.Utils
                     AutoUpload = autoUpload,
                     DateQueued = DateTime.Now.ToUniversalTime().Ticks,
                     Size = photo.Length,
-                    DateModified = photo.LastWriteTime.ToUniversalTime().Ticks / 10000
+                    DateModified = photo.LastWriteTime.ToUniversalTime().Ticks / TimeSpan.TicksPerMillisecond
                 };
                 // Only an album that already existed can hold an earlier copy to replace. A newly
                 // created album never sets ReplaceImageUri.
-                if(autoUpload && !isNewFolder)
+                if(autoUpload && !isNewAlbum)
                 {
                     string lastImageUri = null;
                     using (DatabaseContext db = new DatabaseContext())
@@ -411,12 +410,12 @@ namespace CalvoLio.Utils
                     throw new FolderDepthLimitException(directoryInfo);
                 }
                 folder = DataController.CreateFolder(parent, directoryInfo.Name, "", "", parent.Privacy, "None", null, null, null, Constants.FOLDER_SORT_METHOD.Name, Constants.FOLDER_SORT_DIRECTION.Ascending);
-                string location = "Home";
+                string location = Snowplow.CreateNewLocation.HOME;
                 if(parent is SmugFolder)
                 {
-                    location = "Folder";
+                    location = Snowplow.CreateNewLocation.FOLDER;
                 }
-                Snowplow.NewFolderCreated(folder, "Auto-Upload", location, 0);
+                Snowplow.NewFolderCreated(folder, Snowplow.CreateNewSource.AUTO_UPLOAD, location, 0);
                 foundExisting = false;
             }
 
@@ -519,13 +518,13 @@ namespace CalvoLio.Utils
                 {
                     outParent = DataController.CreateFolder(topLevelParent, incName, "", "", bottomLevelParent.Privacy, "None", null, null, null, Constants.FOLDER_SORT_METHOD.Name, Constants.FOLDER_SORT_DIRECTION.Ascending);
                     Snowplow.FolderOverflow(GetIncrement(incName));
-                    string location = "Home";
+                    string location = Snowplow.CreateNewLocation.HOME;
                     if(topLevelParent is SmugFolder)
                     {
-                        location = "Folder";
+                        location = Snowplow.CreateNewLocation.FOLDER;
                     }
                 
-                    Snowplow.NewFolderCreated(outParent, "Auto-Upload", location, GetIncrement(incName));
+                    Snowplow.NewFolderCreated(outParent, Snowplow.CreateNewSource.AUTO_UPLOAD, location, GetIncrement(incName));
                 }
                 else
                 {
@@ -893,7 +892,7 @@ namespace CalvoLio.Utils
                 {
                     SmugLog.GetLogger().Log("Creating new Windows Auto Upload folder");
                     var smugFolder = DataController.CreateFolder(user, folderName, "", "", "Private", "None", null, null, null, Constants.FOLDER_SORT_METHOD.Name, Constants.FOLDER_SORT_DIRECTION.Ascending);
-                    Snowplow.NewFolderCreated(smugFolder, "Auto-Upload", "Home", 0);
+                    Snowplow.NewFolderCreated(smugFolder, Snowplow.CreateNewSource.AUTO_UPLOAD, Snowplow.CreateNewLocation.HOME, 0);
                     return smugFolder?.Uri;
                 }
                 return null;
@@ -989,7 +988,6 @@ namespace CalvoLio.Utils
                     int skippedRaws = 0;
                     bool folderDepthErrors = false;
                     bool newFolderDepthErrors = false;
-                    long ticksWhenSearchStarted = AppUtils.GetTimeInSeconds();
 
                     List<SmugUpload> newUploads = new List<SmugUpload>();
                     lock (_fileSystemWatcherLock)
@@ -1111,7 +1109,7 @@ namespace CalvoLio.Utils
                             }
                         }
 
-                        Snowplow.QueueUpload("Auto-Upload", photoCount, videoCount);
+                        Snowplow.QueueUpload(Snowplow.UploadType.AUTO_UPLOAD, photoCount, videoCount);
                     }
                     if (sCancelProcessing)
                         return;
