@@ -14,13 +14,13 @@ namespace CalvoLio.UserControls {
                 this.UploadQueue.Visibility = Visibility.Visible;
             } else {
                 // 1st time user experience ONLY time Login is seen. show analytics if login
-                Utils.Snowplow.ScreenView("Login");
+                Utils.Snowplow.ScreenView(Utils.Snowplow.Screens.LOGIN);
             }
-            ((ILogout)this.UploadQueue).OnLogout += (object sender, EventArgs e) => {
+            this.UploadQueue.OnLogout += (object sender, EventArgs e) => {
                 this.LoginControl.Visibility = Visibility.Visible;
                 this.UploadQueue.Visibility = Visibility.Collapsed;
                 this.LoginControl.Reset();
-                Utils.Snowplow.ScreenView("Login");
+                Utils.Snowplow.ScreenView(Utils.Snowplow.Screens.LOGIN);
             };
             this.AccountHealthControl.OnClose += (object sender, EventArgs e) => {
                 this.AccountHealthControl.Visibility = Visibility.Collapsed;
@@ -40,7 +40,7 @@ namespace CalvoLio.UserControls {
         /// </summary>
         public void UploadFiles(string[] files) {
             if(Authorization.GetAuthorization() != null) {
-                this.UploadQueue.UploadFiles(files, "Send To");
+                this.UploadQueue.UploadFiles(files, Utils.Snowplow.UploadType.SEND_TO);
             } else {
                 _uploadAfterLogin = files;
             }

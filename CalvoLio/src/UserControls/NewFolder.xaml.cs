@@ -100,13 +100,13 @@ namespace CalvoLio.UserControls
                             }
                             else
                             {
-                                string parent = "Home";
+                                string parent = Snowplow.CreateNewLocation.HOME;
                                 if (ParentNode is SmugFolder)
                                 {
-                                    parent = "Folder";
+                                    parent = Snowplow.CreateNewLocation.FOLDER;
                                 }
 
-                                Snowplow.NewFolderCreated(folder, "Manual", parent);
+                                Snowplow.NewFolderCreated(folder, Snowplow.CreateNewSource.USER, parent);
                             }
                         }
                         catch (AddGrantException e)

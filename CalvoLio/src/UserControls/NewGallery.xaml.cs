@@ -127,13 +127,13 @@ namespace CalvoLio.UserControls
                         }
                         else
                         {
-                            string parent = "Home";
+                            string parent = Snowplow.CreateNewLocation.HOME;
                             if (ParentNode is SmugFolder)
                             {
-                                parent = "Folder";
+                                parent = Snowplow.CreateNewLocation.FOLDER;
                             }
 
-                            Snowplow.NewGalleryCreated(album, "Manual", parent);
+                            Snowplow.NewGalleryCreated(album, Snowplow.CreateNewSource.USER, parent);
                         }
 
                         Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate

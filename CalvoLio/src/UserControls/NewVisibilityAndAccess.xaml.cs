@@ -56,8 +56,8 @@ namespace CalvoLio.UserControls {
                 Visibility_SelectionChanged(VisibilityValues, null);
 
                 if (_parentNode is SmugFolder) {
-                    SmugFolder f = (SmugFolder)_parentNode;
-                    if (f.SecurityType == "Password") {
+                    SmugFolder folder = (SmugFolder)_parentNode;
+                    if (folder.SecurityType == "Password") {
                         AccessValues.SelectedIndex = 1;
 			            ((ComboBoxItem)AccessValues.SelectedItem).Content = Properties.Resources.new_access_password_inherited;
                         // Called explicitly so AccessValue becomes "Password" and

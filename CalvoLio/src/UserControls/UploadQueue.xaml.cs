@@ -158,7 +158,7 @@ namespace CalvoLio.UserControls
                                 AlbumUri = album.Uri,
                                 DateQueued = DateTime.Now.ToUniversalTime().Ticks,
                                 Size = file.Length,
-                                DateModified = file.LastWriteTime.ToUniversalTime().Ticks / 10000
+                                DateModified = file.LastWriteTime.ToUniversalTime().Ticks / TimeSpan.TicksPerMillisecond
                             });
                         }
                     }

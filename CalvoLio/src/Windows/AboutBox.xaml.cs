@@ -76,7 +76,7 @@ namespace CalvoLio.Windows
 			// Bindings in the XAML resolve against this window's own properties.
 			this.DataContext = this;
 
-			Snowplow.ScreenView("About");
+			Snowplow.ScreenView(Snowplow.Screens.ABOUT);
 		}
 	}
 }

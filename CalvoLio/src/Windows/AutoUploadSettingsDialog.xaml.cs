@@ -98,11 +98,11 @@ namespace CalvoLio.Windows
                                         // Answering No rejects this folder and skips the nesting
                                         // checks for it.
                                         illegalFolders.Add(folder);
-                                        Snowplow.AddToExistingLocation("No");
+                                        Snowplow.AddToExistingLocation(Snowplow.AddToExistingAnswer.NO);
                                         continue;
                                     }
                                     else
-                                        Snowplow.AddToExistingLocation("Yes");
+                                        Snowplow.AddToExistingLocation(Snowplow.AddToExistingAnswer.YES);
                                 }
                             }
                             foreach (var monitoredFolder in MonitoredFolderPaths)

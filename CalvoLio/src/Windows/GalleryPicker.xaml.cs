@@ -89,7 +89,7 @@ namespace CalvoLio.Windows
             // A reload keeps the gallery selected in the list.
             _selectAfterLoad ??= (GalleryList.SelectedItem as GalleryPickerViewModel)?.Node?.Uri;
             _list = new GalleryPickerViewModel(GalleryList, null, node);
-            _list.ListPopulatedEventHandler += List_Populated;
+            _list.ListPopulated += List_Populated;
             GalleryList.ItemsSource = _list.Children;
             EmptyText.Visibility = Visibility.Collapsed;
             _list.Load();

@@ -51,7 +51,7 @@ namespace CalvoLio.Windows
 
 		private string _lastExpansion;
 
-		public event EventHandler ListPopulatedEventHandler;
+		public event EventHandler ListPopulated;
 
 		public bool ShowFoldersAndAlbums
 		{
@@ -124,7 +124,7 @@ namespace CalvoLio.Windows
 							if (ShowFoldersAndAlbums)
 							{
 								// Propogate an event upwards, since this knows the model has finished.
-								ListPopulatedEventHandler?.Invoke(this, null);
+								ListPopulated?.Invoke(this, null);
 							}
 							else if (settings.PickerSelection != null && !didFindSelection)
 							{

@@ -45,7 +45,7 @@ namespace CalvoLio.Windows
             this.DataContext = this;
             
             _notifyIcon = new NotifyIcon();
-            _notifyIcon.MouseClick += Window_MouseClick;
+            _notifyIcon.MouseClick += NotifyIcon_MouseClick;
             AssignNotifyIcon();
             _notifyIcon.ContextMenuStrip = new ContextMenuStrip();
             _notifyIcon.ContextMenuStrip.Items.Add(Properties.Resources.notification_menu_open, null, Menu_Open);
@@ -58,13 +58,13 @@ namespace CalvoLio.Windows
 
             ((IUploadProgressChanged)UploadController.GetInstance()).OnProgressChanged += OnProgressChanged;
             
-            SystemEvents.TimeChanged += time_Changed;
+            SystemEvents.TimeChanged += SystemEvents_TimeChanged;
             // UpdateCallback shows message boxes and raises binding changes, so the window's
             // Dispatcher is passed along with it.
             UpdateUtils.CheckForUpdateOnThread(this.Dispatcher, UpdateCallback);
         }
 
-        private void time_Changed(object sender, EventArgs e)
+        private void SystemEvents_TimeChanged(object sender, EventArgs e)
         {
             // SystemEvents raises TimeChanged on its own thread, so the work is queued to the
             // thread pool. Exceptions are caught and logged because an unhandled exception on a
@@ -125,7 +125,7 @@ namespace CalvoLio.Windows
             Snowplow.AppMinimized();
         }
 
-        private void Window_MouseClick(object sender, MouseEventArgs e)
+        private void NotifyIcon_MouseClick(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
@@ -188,7 +188,7 @@ namespace CalvoLio.Windows
             MainControl.UploadQueue.CancelAlbum(album);
         }
 
-        public void onAutoUploadLocationsChanged()
+        public void OnAutoUploadLocationsChanged()
         {
             MainControl.UploadQueue.OnAutoUploadLocationsChanged();
         }
@@ -304,7 +304,7 @@ namespace CalvoLio.Windows
                         if(progressArgs.Type == ProgressEventArgs.TYPE.PROGRESS)
                         {
                             // Example: 25 MB completed out of 100 MB gives 0.25.
-                            var newValue = (double)progress.CompletedBytes / (double)progress.TotalBytes;
+                            var newValue = (double)progress.CompletedBytes / progress.TotalBytes;
                             //only change it if there's a change, otherwise we may change state without a value change
                             if (newValue != TaskbarItemInfo.ProgressValue)
                             {
@@ -379,7 +379,7 @@ namespace CalvoLio.Windows
             }
             if (UpdateMessageVisibility == Visibility.Visible)
             {
-                Snowplow.ScreenView("Update Notification");
+                Snowplow.ScreenView(Snowplow.Screens.UPDATE);
             }
         }
 

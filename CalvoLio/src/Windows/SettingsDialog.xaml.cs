@@ -29,8 +29,6 @@ namespace CalvoLio.Windows
 	/// </summary>
 	public partial class SettingsDialog : Window, INotifyPropertyChanged, INotifyDataErrorInfo
 	{   	
-		private static long KB = 1024;
-
 		private static readonly object _itemsLock = new object();
 		public ObservableCollectionEx<FolderRow> MonitoredFolders { get; } = new ObservableCollectionEx<FolderRow>();
 		/// <summary>
@@ -63,7 +61,7 @@ namespace CalvoLio.Windows
 			_limitBandwidth = appSettings.LimitUploadBandwidth;
 			// UploadBandwidthLimit is held in bytes per second and shown in KB/s, so 524288 shows
 			// as 512. Zero or a negative stored value leaves the box empty.
-			long limit = appSettings.UploadBandwidthLimit / KB;
+			long limit = appSettings.UploadBandwidthLimit / Constants.KB;
 			if (limit <= 0)
 			{	
 				_bandwidthLimit = "";
@@ -105,22 +103,22 @@ namespace CalvoLio.Windows
 					// gives 395 and 195, keeping the total 10 below the list width.
 					if (Constants.GetSupportedRAWs(AppSettings.GetInstance().UploadLimits).Length == 0)
 					{
-						((ListView.View) as GridView).Columns[0].Width = width - adjustment;
-						((ListView.View) as GridView).Columns[1].Width = 0;
+						(ListView.View as GridView).Columns[0].Width = width - adjustment;
+						(ListView.View as GridView).Columns[1].Width = 0;
 					}
 					else
 					{
-						((ListView.View) as GridView).Columns[0].Width = (Math.Ceiling((width / 3) * 2)) - (adjustment / 2);
-						((ListView.View) as GridView).Columns[1].Width = (Math.Ceiling(width / 3)) - (adjustment / 2);
+						(ListView.View as GridView).Columns[0].Width = (Math.Ceiling((width / 3) * 2)) - (adjustment / 2);
+						(ListView.View as GridView).Columns[1].Width = (Math.Ceiling(width / 3)) - (adjustment / 2);
 					}
 				}
 			});
 
 			// AM or PM
-			if (appSettings.AutoUploadStartTimeHours >= (12))
+			if (appSettings.AutoUploadStartTimeHours >= 12)
 			{
 				StartTime.AMPMValues.Text = Properties.Resources.settings_pm;
-				if (appSettings.AutoUploadStartTimeHours == (12))
+				if (appSettings.AutoUploadStartTimeHours == 12)
 				{
 					StartTime.HourValues.Text = appSettings.AutoUploadStartTimeHours.ToString();
 				}
@@ -148,10 +146,10 @@ namespace CalvoLio.Windows
 			{
 				StartTime.MinuteValues.Text = appSettings.AutoUploadStartTimeMinutes.ToString();
 			}
-			if (appSettings.AutoUploadEndTimeHours >= (12))
+			if (appSettings.AutoUploadEndTimeHours >= 12)
 			{
 				EndTime.AMPMValues.Text = Properties.Resources.settings_pm;
-				if (appSettings.AutoUploadEndTimeHours == (12))
+				if (appSettings.AutoUploadEndTimeHours == 12)
 				{
 					EndTime.HourValues.Text = appSettings.AutoUploadEndTimeHours.ToString();
 				}
@@ -219,7 +217,7 @@ namespace CalvoLio.Windows
 								}
 							}
 
-							List<string> alreadyMonitored = new List<string>();
+							List<string> rejectedPaths = new List<string>();
 					
 							foreach (string path in dialog.FileNames)
 							{
@@ -247,14 +245,14 @@ namespace CalvoLio.Windows
 										// them.
 										if (result == MessageBoxResult.No)
 										{
-											alreadyMonitored.Add(path);
+											rejectedPaths.Add(path);
 
-											Snowplow.AddToExistingLocation("No");
+											Snowplow.AddToExistingLocation(Snowplow.AddToExistingAnswer.NO);
 											continue;
 										}
 										else
 										{
-											Snowplow.AddToExistingLocation("Yes");
+											Snowplow.AddToExistingLocation(Snowplow.AddToExistingAnswer.YES);
 										}
 									}
 								}
@@ -270,7 +268,7 @@ namespace CalvoLio.Windows
 									        Properties.Resources.app_name, 
 									        System.Windows.MessageBoxButton.OK);
 
-										alreadyMonitored.Add(exPath);
+										rejectedPaths.Add(exPath);
 										Snowplow.AddParentLocation();
 									}
 									// Does this look like a parent folder?
@@ -281,7 +279,7 @@ namespace CalvoLio.Windows
 									        Properties.Resources.app_name, 
 									        System.Windows.MessageBoxButton.OK);
 
-										alreadyMonitored.Add(path);
+										rejectedPaths.Add(path);
 										Snowplow.AddChildLocation();
 									}
 								}
@@ -300,7 +298,7 @@ namespace CalvoLio.Windows
 								}
 							}
 
-							foreach (string path in alreadyMonitored)
+							foreach (string path in rejectedPaths)
 							{
 								newMonitoredFolders.Remove(path);
 							}
@@ -563,7 +561,7 @@ namespace CalvoLio.Windows
 								else
 								{
 									// Stored in bytes per second, so 512 KB/s becomes 524288.
-									settings.UploadBandwidthLimit = limit * KB;
+									settings.UploadBandwidthLimit = limit * Constants.KB;
 								}
 							}
 							catch (Exception)

@@ -16,7 +16,7 @@ namespace CalvoLio.Windows
 
         // Lets the XAML bind to OKCommand on this window.
         DataContext = this;
-        Snowplow.ScreenView("Welcome", null);
+        Snowplow.ScreenView(Snowplow.Screens.WELCOME, null);
     }
     public ICommand OKCommand => new DelegateCommand()
       {
